@@ -187,7 +187,7 @@ namespace EDICore
         public EDI EDI { get; set; }
         public long TipoArqCod { get; set; }
         public int Status { get; set; }
-        public int StatusArqCodOrigem { get; set; }
+        public long StatusArqCodOrigem { get; set; }
         /// <summary>
         /// Links a file back to the file it answers. Zero is the default when nothing sets it.
         /// </summary>

@@ -22,7 +22,7 @@ namespace EDICore
 {
     public class Functions
     {
-        public static string pathFiles = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files\\edi");
+        public static string pathFiles = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files/edi");
         public static List<string> arrNomenclaturaInconsistente = new List<string>();
 
         /// <summary>
@@ -37,12 +37,12 @@ namespace EDICore
             {
                 // Month and day are not zero-padded, so 5 March gives folders "3" and "5", not
                 // "03" and "05".
-                var path = Path.Combine(pathFiles + (ediCod > 0 ? "\\" + ediCod.ToString() : "") + "\\_error_log\\" + DateTime.Now.Year.ToString() +
-                                                            "\\" + DateTime.Now.Month.ToString(), DateTime.Now.Day.ToString());
+                var path = Path.Combine(pathFiles + (ediCod > 0 ? "/" + ediCod.ToString() : "") + "/_error_log/" + DateTime.Now.Year.ToString() +
+                                                            "/" + DateTime.Now.Month.ToString(), DateTime.Now.Day.ToString());
                 // Files are grouped per second, so two failures in the same second share one
                 // folder.
                 if (file != null)
-                    path += "\\" + DateTime.Now.ToString("HH_mm_ss");
+                    path += "/" + DateTime.Now.ToString("HH_mm_ss");
 
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
@@ -136,7 +136,7 @@ namespace EDICore
                 // Overwrites local files and verifies only by checksum. FtpError.None means a
                 // failed file does not throw, so the existence check below decides what gets
                 // deleted remotely.
-                ftp.DownloadFiles(localPath, list, true, FtpVerify.OnlyChecksum, FtpError.None);
+                ftp.DownloadFiles(localPath, list, FtpLocalExists.Overwrite, FtpVerify.OnlyChecksum, FtpError.None);
 
                 foreach (var fname in list)
                 {
@@ -477,9 +477,9 @@ namespace EDICore
                                             PedidoItem _item = new PedidoItem();
                                             _item.ProdEAN = (string)item["ean"];
                                             _item.Quantidade = (int)item["amount"];
-                                            // The discount is read as an int, so a fractional
-                                            // discount_percentage such as 7.5 throws on the cast.
-                                            _item.Desconto = (Decimal)((int)item["discount_percentage"]);
+                                            // The discount is a decimal, so a fractional
+                                            // discount_percentage such as 7.5 is kept as is.
+                                            _item.Desconto = (Decimal)item["discount_percentage"];
 
                                             _pedido.Itens.Add(_item);
                                         }
@@ -842,7 +842,7 @@ namespace EDICore
 
                     // Does not create the remote directory. FtpVerify.Retry re-uploads when the
                     // transfer fails verification.
-                    ftp.UploadFile(arquivo.CaminhoArquivo, arquivo.NomeArquivo, FtpExists.Overwrite, false, FtpVerify.Retry);
+                    ftp.UploadFile(arquivo.CaminhoArquivo, arquivo.NomeArquivo, FtpRemoteExists.Overwrite, false, FtpVerify.Retry);
 
                     ftp.Disconnect();
 

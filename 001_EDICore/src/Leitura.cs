@@ -36,7 +36,7 @@ namespace EDICore
             {
                 // Inbox for this EDI. It is created on first use so the later GetFiles never fails
                 // on a missing folder.
-                string pathRecebe = Functions.pathFiles + "\\" + edi.EDICod + "\\envio";
+                string pathRecebe = Functions.pathFiles + "/" + edi.EDICod + "/envio";
                 if (!Directory.Exists(pathRecebe))
                     Directory.CreateDirectory(pathRecebe);
 
@@ -2622,7 +2622,7 @@ namespace EDICore
                             try
                             {
                                 //Mover para diretorio de Leitura, na estrutura de EDI\read\ANO\MES\DIA
-                                var destinoLeitura = Path.Combine(Functions.pathFiles + @"\" + edi.EDICod + @"\read\" + DateTime.Now.Year + @"\" + DateTime.Now.Month + @"\" + DateTime.Now.Day);
+                                var destinoLeitura = Path.Combine(Functions.pathFiles + "/" + edi.EDICod + "/read/" + DateTime.Now.Year + "/" + DateTime.Now.Month + "/" + DateTime.Now.Day);
                                 if (!Directory.Exists(destinoLeitura))
                                     Directory.CreateDirectory(destinoLeitura);
                                 // The time prefix keeps same-named files apart within one day

@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using static PE_TorlaTix_v10.Util.Structs;
 using CefSharp;
 using CefSharp.WinForms;
 using Newtonsoft.Json;
@@ -23,7 +22,6 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Windows.Forms;
-using static PE_TorlaTix_v10.Util.Structs;
 
 namespace PE_TorlaTix_v10.Controllers
 {
@@ -247,7 +245,7 @@ namespace PE_TorlaTix_v10.Controllers
                         {
                             if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                             {
-                                File.Copy(System.IO.Path.Combine(Environment.CurrentDirectory, "data\\content\\xls\\Modelo de Importação de Pedidos."+ (tipo == 0 ? "xlsx" : "txt")), saveFileDialog.FileName, true);
+                                File.Copy(System.IO.Path.Combine(Environment.CurrentDirectory, "data/content/xls/Modelo de Importação de Pedidos."+ (tipo == 0 ? "xlsx" : "txt")), saveFileDialog.FileName, true);
 
                                 Process.Start(saveFileDialog.FileName);
                             }

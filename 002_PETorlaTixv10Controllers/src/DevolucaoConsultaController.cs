@@ -8,7 +8,6 @@ using System.Data;
 using System.Data.SQLite;
 using System.Web;
 using System.Windows.Forms;
-using static PE_TorlaTix_v10.Util.Structs;
 
 namespace PE_TorlaTix_v10.Controllers
 {

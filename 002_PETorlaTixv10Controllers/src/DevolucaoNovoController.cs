@@ -2,7 +2,6 @@ using CefSharp;
 using CefSharp.WinForms;
 using Ionic.Zip;
 using Newtonsoft.Json;
-using PE_TorlaTix_v10.Models;
 using PE_TorlaTix_v10.Util;
 using System;
 using System.Collections.Generic;

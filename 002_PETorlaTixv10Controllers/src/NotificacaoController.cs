@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PE_TorlaTix_v10.Models;
 using PE_TorlaTix_v10.Util;
 
 namespace PE_TorlaTix_v10.Controllers

@@ -1,5 +1,4 @@
 using CefSharp;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using PE_TorlaTix_v10.Util;
 using System;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using CefSharp;
 using CefSharp.WinForms;
-using EDICore;
-using EDICore.Retorno;
 using PE_TorlaTix_v10.Util;
 using Newtonsoft.Json;
 using System.Windows.Forms;

@@ -1,6 +1,5 @@
 using CefSharp;
 using CefSharp.WinForms;
-using PE_TorlaTix_v10.DataContract;
 using PE_TorlaTix_v10.Util;
 using System;
 using System.Collections.Generic;
@@ -141,7 +140,7 @@ namespace PE_TorlaTix_v10.Controllers
                     // false return.
                     string[] col = htmlResponsePedidoEletronicoWebservice.Split(new string[] { "#" }, StringSplitOptions.None);
                     string zippedFile = col[2];
-                    string zippedLocalFile = Path.Combine(Environment.CurrentDirectory, "data\\" + zippedFile);
+                    string zippedLocalFile = Path.Combine(Environment.CurrentDirectory, "data/" + zippedFile);
                     string dataDir = Path.Combine(Environment.CurrentDirectory, "data");
                     // The server-supplied name is combined into a local path. It is rejected if it
                     // resolves outside the data folder, for example "..\\x.zip". This happens

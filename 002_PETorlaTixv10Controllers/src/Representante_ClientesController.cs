@@ -1,7 +1,6 @@
 using CefSharp;
 using CefSharp.WinForms;
 using Newtonsoft.Json;
-using PE_TorlaTix_v10.Models;
 using PE_TorlaTix_v10.Util;
 using System;
 using System.Collections.Generic;

@@ -16,7 +16,7 @@ namespace EDICore.Retorno
             {
                 // The working folder is per EDI, under pathFiles\<EDICod>\retorno, and is created
                 // on first use.
-                string folder = Functions.pathFiles + "\\" + ediarquivo.EDI.EDICod.ToString() + "\\retorno";
+                string folder = Functions.pathFiles + "/" + ediarquivo.EDI.EDICod.ToString() + "/retorno";
                 if (!System.IO.Directory.Exists(folder))
                 {
                     System.IO.Directory.CreateDirectory(folder);
@@ -159,7 +159,7 @@ namespace EDICore.Retorno
         {
             try
             {
-                string folder = Functions.pathFiles + "\\" + ediarquivo.EDI.EDICod.ToString() + "\\retorno";
+                string folder = Functions.pathFiles + "/" + ediarquivo.EDI.EDICod.ToString() + "/retorno";
                 if (!System.IO.Directory.Exists(folder))
                 {
                     System.IO.Directory.CreateDirectory(folder);
@@ -215,7 +215,7 @@ namespace EDICore.Retorno
         {
             try
             {
-                string folder = Functions.pathFiles + "\\" + ediarquivo.EDI.EDICod.ToString() + "\\retorno";
+                string folder = Functions.pathFiles + "/" + ediarquivo.EDI.EDICod.ToString() + "/retorno";
                 if (!System.IO.Directory.Exists(folder))
                 {
                     System.IO.Directory.CreateDirectory(folder);
@@ -274,7 +274,7 @@ namespace EDICore.Retorno
         {
             try
             {
-                string folder = Functions.pathFiles + "\\" + ediarquivo.EDI.EDICod.ToString() + "\\retorno";
+                string folder = Functions.pathFiles + "/" + ediarquivo.EDI.EDICod.ToString() + "/retorno";
                 if (!System.IO.Directory.Exists(folder))
                 {
                     System.IO.Directory.CreateDirectory(folder);
@@ -327,7 +327,7 @@ namespace EDICore.Retorno
         {
             try
             {
-                string folder = Functions.pathFiles + "\\" + ediarquivo.EDI.EDICod.ToString() + "\\retorno";
+                string folder = Functions.pathFiles + "/" + ediarquivo.EDI.EDICod.ToString() + "/retorno";
                 if (!System.IO.Directory.Exists(folder))
                 {
                     System.IO.Directory.CreateDirectory(folder);
@@ -380,7 +380,7 @@ namespace EDICore.Retorno
         {
             try
             {
-                string folder = Functions.pathFiles + "\\" + ediarquivo.EDI.EDICod.ToString() + "\\retorno";
+                string folder = Functions.pathFiles + "/" + ediarquivo.EDI.EDICod.ToString() + "/retorno";
                 if (!System.IO.Directory.Exists(folder))
                 {
                     System.IO.Directory.CreateDirectory(folder);

@@ -22,7 +22,7 @@ namespace PE_TorlaTix_v10.Util
         /// The path is relative to the current working directory, not to the executable's folder,
         /// so starting the program from another directory points to a different database.
         /// </summary>
-        public static string dbPath = Path.Combine(Environment.CurrentDirectory, "data\\db.sqlite");
+        public static string dbPath = Path.Combine(Environment.CurrentDirectory, "data/db.sqlite");
         public static string strConn = "Data Source=" + dbPath + "; Version=3;";
         public static string strArquivo = "Functions.cs";
         /// <summary>
@@ -55,7 +55,7 @@ namespace PE_TorlaTix_v10.Util
             try
             {
                 //Cria diretório
-                string path = Path.Combine(pathErrorFiles + "\\" + DateTime.Now.Year.ToString() + "\\" + DateTime.Now.Month.ToString(), DateTime.Now.Day.ToString());
+                string path = Path.Combine(pathErrorFiles + "/" + DateTime.Now.Year.ToString() + "/" + DateTime.Now.Month.ToString(), DateTime.Now.Day.ToString());
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
@@ -489,7 +489,7 @@ namespace PE_TorlaTix_v10.Util
         /// <param name="metodo">Método que realizou o insert</param>
         /// <param name="timeout">Timeout do insert (segundos)</param>
         /// <returns>Retorna bool</returns>
-        public static bool InsertCommand(string sql, string arquivo, string metodo, int timeout)
+        public static bool InsertCommand(string sql, string arquivo, string metodo, int timeout = 0)
         {
             // Opens its own connection per statement, so a series of calls here is not atomic. The
             // command object is not disposed; only the connection is closed in finally.
