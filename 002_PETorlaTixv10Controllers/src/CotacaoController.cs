@@ -128,7 +128,7 @@ namespace PE_TorlaTix_v10.Controllers
             }
         }
     }
-    public class AsyncJSObject
+    public partial class AsyncJSObject
     {
         private frmPrincipal frmPrincipalObj = null;
         public AsyncJSObject(frmPrincipal frmPrincipalObj)

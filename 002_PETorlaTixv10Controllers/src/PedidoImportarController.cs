@@ -673,6 +673,11 @@ namespace PE_TorlaTix_v10.Controllers
                         ediArquivosRecebidos.Add(ediArquivoCorrente);
                     }
 
+                    // The order consult page shows these orders, offers to send them and lists the log.
+                    PedidoConsultaController.pedCodImporta = string.Join(",", ediArquivosRecebidos.SelectMany(a => a.Pedidos).Select(p => p.PedCod));
+                    PedidoConsultaController.enviaPedImporta = sucesso > 0;
+                    PedidoConsultaController.ediArquivosImportados = ediArquivosRecebidos;
+
                     // The summary is: all errors gives an error message; a mix gives a warning
                     // with the file list; no errors gives success.
                     if (erro > 0)

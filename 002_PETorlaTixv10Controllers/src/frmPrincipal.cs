@@ -24,6 +24,7 @@ namespace PE_TorlaTix_v10
             chromeBrowser.MenuHandler = new CustomContextHandler();
             chromeBrowser.JsDialogHandler = new JsDialogHandler();
             chromeBrowser.DialogHandler = new DialogHandler();
+            chromeBrowser.JavascriptObjectRepository.Register("winFrmObject", new AsyncJSObject(this), true);
             chromeBrowser.Dock = DockStyle.Fill;
             Controls.Add(chromeBrowser);
         }

@@ -1,0 +1,92 @@
+using Newtonsoft.Json;
+using PE_TorlaTix_v10;
+using PE_TorlaTix_v10.Util;
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+/// <summary>
+/// Starts the app as Program.Main does, then calls one method of the page's bound object
+/// "winFrmObject" with the arguments given, as a page would:
+///   PageCall.exe carregaPaginaHome
+///   PageCall.exe realizaSincronizacao DEMO-TOKEN
+///   PageCall.exe carregaPedidos 0 0 0 0 -1 2024-01-01 2030-12-31
+/// The browser stand-in prints each fnXxx call the page would get; the return value is printed
+/// as "=> json". A message box the call opens is printed as "MessageBox: text" and answered with
+/// its default button, so the run never waits on a person.
+/// </summary>
+static class PageCall
+{
+    [STAThread]
+    static int Main(string[] args)
+    {
+        Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "data"));
+        Functions.CreateUpdateDatabase();
+
+        var form = new frmPrincipal();
+        int exitCode = 0;
+        form.Shown += (s, e) => new Thread(() =>
+        {
+            try
+            {
+                if (args.Length > 0)
+                    Call(args[0], args.Skip(1).ToArray());
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("error: " + (ex.InnerException ?? ex).Message);
+                exitCode = 1;
+            }
+            Thread.Sleep(1500);
+            form.Invoke(new MethodInvoker(form.Close));
+        }) { IsBackground = true }.Start();
+
+        var dialogs = new System.Windows.Forms.Timer { Interval = 200 };
+        dialogs.Tick += (s, e) => AnswerDialogs(form);
+        dialogs.Start();
+        Application.Run(form);
+        Console.Out.Flush();
+        return exitCode;
+    }
+
+    static void Call(string name, string[] args)
+    {
+        var winFrmObject = frmPrincipal.chromeBrowser.JavascriptObjectRepository.GetObject("winFrmObject");
+        var method = winFrmObject.GetType().GetMethods().First(m => m.Name == name && m.GetParameters().Length == args.Length);
+        var values = method.GetParameters().Select((p, i) => p.ParameterType == typeof(string) ? args[i]
+            : p.ParameterType == typeof(DateTime) ? DateTime.Parse(args[i], CultureInfo.InvariantCulture)
+            : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+        var result = method.Invoke(winFrmObject, values);
+        if (method.ReturnType != typeof(void))
+            Console.WriteLine("=> " + JsonConvert.SerializeObject(result));
+    }
+
+    static void AnswerDialogs(Form main)
+    {
+        foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != main && f.Modal).ToList())
+        {
+            // Mono's message box paints its text itself, from this field.
+            var text = dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(dialog);
+            Console.WriteLine("MessageBox: " + (text ?? string.Join(" ", Texts(dialog))).ToString().Replace("\n", " "));
+            if (dialog.AcceptButton != null)
+                dialog.AcceptButton.PerformClick();
+            else
+                dialog.Close();
+        }
+    }
+
+    static System.Collections.Generic.IEnumerable<string> Texts(Control control)
+    {
+        foreach (Control child in control.Controls)
+        {
+            if (!(child is Button) && !string.IsNullOrWhiteSpace(child.Text))
+                yield return child.Text.Replace("\n", " ");
+            foreach (var text in Texts(child))
+                yield return text;
+        }
+    }
+}
