@@ -381,10 +381,9 @@ namespace EDICore
                                                     else if (intLinha == 2 && pedidos.Count > 0)
                                                     {
                                                         // Order code and payment code lines write to the
-                                                        // first order of the file, not the latest. Every
-                                                        // later type 5 item goes to the latest order.
-                                                        pedidos[0].PedCodEDI = line_.Substring(5, 10).Trim();
-                                                        pedidos[0].PedCodCliente = line_.Substring(25, 15).Trim();
+                                                        // latest order, as its type 5 items do.
+                                                        pedidos[pedidos.Count - 1].PedCodEDI = line_.Substring(5, 10).Trim();
+                                                        pedidos[pedidos.Count - 1].PedCodCliente = line_.Substring(25, 15).Trim();
                                                     }
                                                     else if (intLinha == 3 && pedidos.Count > 0)
                                                     {
@@ -400,7 +399,7 @@ namespace EDICore
                                                                 // Only subtype 3 of a type 3 line carries the
                                                                 // payment code. Subtypes 1 and 2 are accepted and
                                                                 // ignored.
-                                                                pedidos[0].CPCodBI = line_.Substring(4, 4);
+                                                                pedidos[pedidos.Count - 1].CPCodBI = line_.Substring(4, 4);
                                                                 break;
                                                         }
                                                     }
