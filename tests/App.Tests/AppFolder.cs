@@ -14,7 +14,8 @@ public sealed class AppFolder : IDisposable
 {
     public string Dir { get; } = Path.Combine(Path.GetTempPath(), "pe-app-" + Guid.NewGuid().ToString("N"));
 
-    public AppFolder()
+    /// <param name="serverUrl">Where the app's config points urlWService and urlSistema.</param>
+    public AppFolder(string serverUrl = null)
     {
         var source = typeof(AppFolder).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "PageCallDir").Value;
         foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
@@ -23,6 +24,9 @@ public sealed class AppFolder : IDisposable
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(file, target);
         }
+        if (serverUrl != null)
+            foreach (var config in Directory.GetFiles(Dir, "*.exe.config"))
+                File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8765/", serverUrl));
     }
 
     /// <summary>Runs `mono PageCall.exe method args...` and returns what it printed.</summary>
