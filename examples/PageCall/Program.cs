@@ -14,18 +14,29 @@ using System.Windows.Forms;
 ///   PageCall.exe carregaPaginaHome
 ///   PageCall.exe realizaSincronizacao DEMO-TOKEN
 ///   PageCall.exe carregaPedidos 0 0 0 0 -1 2024-01-01 2030-12-31
+///   PageCall.exe --save-as /tmp/faltas.txt geraArquivoFaltas "[5001]" 0
 /// The browser stand-in prints each fnXxx call the page would get; the return value is printed
 /// as "=> json". A message box the call opens is printed as "MessageBox: text" and answered with
-/// its default button, so the run never waits on a person.
+/// its default button, and a file dialog is answered with the --save-as path, so the run never
+/// waits on a person.
 /// </summary>
 static class PageCall
 {
+    static string saveAs;
+    static readonly System.Collections.Generic.HashSet<Form> answered = new System.Collections.Generic.HashSet<Form>();
+
     [STAThread]
     static int Main(string[] args)
     {
         Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
         Directory.CreateDirectory(Path.Combine(Environment.CurrentDirectory, "data"));
         Functions.CreateUpdateDatabase();
+
+        if (args.Length > 1 && args[0] == "--save-as")
+        {
+            saveAs = Path.GetFullPath(args[1]);
+            args = args.Skip(2).ToArray();
+        }
 
         var form = new frmPrincipal();
         int exitCode = 0;
@@ -41,7 +52,12 @@ static class PageCall
                 Console.WriteLine("error: " + (ex.InnerException ?? ex).Message);
                 exitCode = 1;
             }
-            Thread.Sleep(1500);
+            // Work the call started on other threads (a save dialog, a load) ends before the window.
+            for (int quiet = 0; quiet < 3; )
+            {
+                Thread.Sleep(500);
+                quiet = Application.OpenForms.Count > 1 ? 0 : quiet + 1;
+            }
             form.Invoke(new MethodInvoker(form.Close));
         }) { IsBackground = true }.Start();
 
@@ -67,16 +83,36 @@ static class PageCall
 
     static void AnswerDialogs(Form main)
     {
-        foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != main && f.Modal).ToList())
+        foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != main && f.Modal && answered.Add(f)).ToList())
         {
+            // Mono's file dialogs run in a form of their own, with the dialog as its owner.
+            if (Field(dialog, "owner") is FileDialog fileDialog)
+            {
+                Console.WriteLine("FileDialog: " + (saveAs ?? "cancelled"));
+                if (saveAs != null)
+                    ((ComboBox)Field(fileDialog, "fileNameComboBox")).Text = saveAs;
+                ((Button)Field(fileDialog, saveAs != null ? "openSaveButton" : "cancelButton")).PerformClick();
+                continue;
+            }
             // Mono's message box paints its text itself, from this field.
-            var text = dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(dialog);
+            var text = Field(dialog, "msgbox_text");
             Console.WriteLine("MessageBox: " + (text ?? string.Join(" ", Texts(dialog))).ToString().Replace("\n", " "));
             if (dialog.AcceptButton != null)
                 dialog.AcceptButton.PerformClick();
             else
                 dialog.Close();
         }
+    }
+
+    static object Field(object target, string name)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            if (field != null)
+                return field.GetValue(target);
+        }
+        return null;
     }
 
     static System.Collections.Generic.IEnumerable<string> Texts(Control control)
