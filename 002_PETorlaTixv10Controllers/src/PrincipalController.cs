@@ -1517,9 +1517,9 @@ namespace PE_TorlaTix_v10.Controllers
                         break;
 
                     case 45:
-                        // Items are matched through the parent table's current rows. This relies
-                        // on block 44 having reloaded returns with the same DevPedCod values.
-                        Functions.InsertCommand("DELETE FROM DevolucaoPedido_Produto WHERE DevPedCod IN (SELECT DevPedCod FROM DevolucaoPedido WHERE DevPedCodPDV > 0)", PrincipalController.strArquivo, strFunctionName, 0, objSQLiteConn, transaction);
+                        // Block 44 gave the server returns new DevPedCod values, so their old
+                        // items are found as those of no local (unsent) return.
+                        Functions.InsertCommand("DELETE FROM DevolucaoPedido_Produto WHERE DevPedCod NOT IN (SELECT DevPedCod FROM DevolucaoPedido WHERE IFNULL(DevPedCodPDV, 0) <= 0)", PrincipalController.strArquivo, strFunctionName, 0, objSQLiteConn, transaction);
 
                         strSql = "INSERT INTO DevolucaoPedido_Produto (DevPedCod, ProdCod, ValorUn, Quantidade, ValorTotal) VALUES (@DevPedCod, @ProdCod, @ValorUn, @Quantidade, @ValorTotal)";
 
