@@ -490,10 +490,10 @@ namespace PE_TorlaTix_v10.Controllers
 
                                         produtoPedido.ValorUnitarioBruto = tpProduto.PrecoVenda;
                                         produtoPedido.PercentualDesconto = tpProduto.PercentualDesconto;
-                                        // This is negative when the final price is below the list
-                                        // price. For example, list 10.00 and final 9.00 gives
-                                        // -1.00.
-                                        produtoPedido.ValorDesconto = tpProduto.PrecoVendaFinal - tpProduto.PrecoVenda;
+                                        // The unit discount, list price minus final price, as the
+                                        // dashboard sums it. For example, list 10.00 and final
+                                        // 9.00 gives 1.00.
+                                        produtoPedido.ValorDesconto = tpProduto.PrecoVenda - tpProduto.PrecoVendaFinal;
                                         produtoPedido.ValorUnitario = tpProduto.PrecoVendaFinal;
 
                                         produtoPedido.PercentualST = tpProduto.Produto.PercentualST;
@@ -766,6 +766,7 @@ namespace PE_TorlaTix_v10.Controllers
                                 DistCNPJ = pedido.RepEmpCNPJ,
                                 PedCod = pedido.PedCodPDV,
                                 PedCodEDI = pedido.PedCodEDI,
+                                PedStatusCod = pedido.PedStatusCod,
                                 Itens = new List<EDICore.PedidoItem>()
                             };
 
