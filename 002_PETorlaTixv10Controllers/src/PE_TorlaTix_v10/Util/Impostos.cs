@@ -179,10 +179,9 @@ namespace PE_TorlaTix_v10.Util
             try
             {
                 long estCod;
-                // The state is read from the first row of Cliente, whatever client was passed in.
-                // A missing or non-numeric value leaves estCod at 0, which then matches only rows
-                // with EstCod 0.
-                var lstEstCod = Functions.ReturnString("SELECT EstCod FROM Cliente", strArquivo, strMetodo);
+                // The state is the given client's. A missing or non-numeric value leaves estCod
+                // at 0, which then matches only rows with EstCod 0.
+                var lstEstCod = Functions.ReturnString("SELECT EstCod FROM Cliente WHERE CliCod = " + cliCod.ToString(), strArquivo, strMetodo);
                 long.TryParse(lstEstCod, out estCod);
 
                 // Only the first product row for that state is used. If there is none, no ST is
