@@ -12,4 +12,5 @@ if [ ${#need[@]} -gt 0 ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 bash tests/servers.sh
-xvfb-run -a dotnet test PETorlaTix.sln
+# -noreset: the app runs as many short X clients one after another.
+xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" dotnet test PETorlaTix.sln

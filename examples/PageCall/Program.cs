@@ -15,14 +15,17 @@ using System.Windows.Forms;
 ///   PageCall.exe realizaSincronizacao DEMO-TOKEN
 ///   PageCall.exe carregaPedidos 0 0 0 0 -1 2024-01-01 2030-12-31
 ///   PageCall.exe --save-as /tmp/faltas.txt geraArquivoFaltas "[5001]" 0
+///   PageCall.exe getEmpCod --then enviaEmailToken 12345678000190
+///   PageCall.exe --save-as /tmp/modelo.txt --popup "http://127.0.0.1:8765/Modelo de Importação de Pedidos.txt" carregaModulo p
 /// The browser stand-in prints each fnXxx call the page would get; the return value is printed
 /// as "=> json". A message box the call opens is printed as "MessageBox: text" and answered with
 /// its default button, and a file dialog is answered with the --save-as path, so the run never
-/// waits on a person.
+/// waits on a person. --popup asks the quotation browser's popup handler about an address after
+/// the calls, as the browser does when the quotation page opens a window or a download.
 /// </summary>
 static class PageCall
 {
-    static string saveAs;
+    static string saveAs, popup;
     static readonly System.Collections.Generic.HashSet<Form> answered = new System.Collections.Generic.HashSet<Form>();
 
     [STAThread]
@@ -37,6 +40,11 @@ static class PageCall
             saveAs = Path.GetFullPath(args[1]);
             args = args.Skip(2).ToArray();
         }
+        if (args.Length > 1 && args[0] == "--popup")
+        {
+            popup = args[1];
+            args = args.Skip(2).ToArray();
+        }
 
         var form = new frmPrincipal();
         int exitCode = 0;
@@ -44,8 +52,11 @@ static class PageCall
         {
             try
             {
-                if (args.Length > 0)
-                    Call(args[0], args.Skip(1).ToArray());
+                // Calls joined by "--then" run one after another in the same app, as a page makes them.
+                for (var rest = args; rest.Length > 0; rest = rest.SkipWhile(a => a != "--then").Skip(1).ToArray())
+                    Call(rest[0], rest.Skip(1).TakeWhile(a => a != "--then").ToArray());
+                if (popup != null)
+                    form.Invoke(new MethodInvoker(() => Popup(popup)));
             }
             catch (Exception ex)
             {
@@ -81,27 +92,57 @@ static class PageCall
             Console.WriteLine("=> " + JsonConvert.SerializeObject(result));
     }
 
+    // What the browser does when the quotation page opens a window or a link to a download:
+    // it asks the quotation browser's LifeSpanHandler, which answers whether it dealt with it.
+    static void Popup(string url)
+    {
+        var browser = PE_TorlaTix_v10.Controllers.CotacaoController.cotacaoBrowser;
+        bool noJavascriptAccess = false;
+        bool handled = browser.LifeSpanHandler.OnBeforePopup(browser, browser.GetBrowser(), browser.GetBrowser().MainFrame, url, "",
+            CefSharp.WindowOpenDisposition.NewPopup, true, null, null, null, ref noJavascriptAccess, out CefSharp.IWebBrowser newBrowser);
+        Console.WriteLine("popup => " + JsonConvert.SerializeObject(handled));
+    }
+
     static void AnswerDialogs(Form main)
     {
-        foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != main && f.Modal && answered.Add(f)).ToList())
+        // A dialog is answered on its own thread. When that is a thread of the app's own (not the
+        // calls' background thread, which waits for this one), this one reads no X events until it
+        // ends: two threads using X at once can hang Mono's X11 driver.
+        var self = Thread.CurrentThread;
+        var threads = new System.Collections.Generic.HashSet<Thread>();
+        do
         {
-            // Mono's file dialogs run in a form of their own, with the dialog as its owner.
-            if (Field(dialog, "owner") is FileDialog fileDialog)
-            {
-                Console.WriteLine("FileDialog: " + (saveAs ?? "cancelled"));
-                if (saveAs != null)
-                    ((ComboBox)Field(fileDialog, "fileNameComboBox")).Text = saveAs;
-                ((Button)Field(fileDialog, saveAs != null ? "openSaveButton" : "cancelButton")).PerformClick();
-                continue;
-            }
-            // Mono's message box paints its text itself, from this field.
-            var text = Field(dialog, "msgbox_text");
-            Console.WriteLine("MessageBox: " + (text ?? string.Join(" ", Texts(dialog))).ToString().Replace("\n", " "));
-            if (dialog.AcceptButton != null)
-                dialog.AcceptButton.PerformClick();
-            else
-                dialog.Close();
+            foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != main && f.Modal && answered.Add(f)).ToList())
+                dialog.Invoke(new MethodInvoker(() =>
+                {
+                    if (Thread.CurrentThread != self && !Thread.CurrentThread.IsBackground)
+                        threads.Add(Thread.CurrentThread);
+                    Answer(dialog);
+                }));
+            threads.RemoveWhere(t => !t.IsAlive);
+            if (threads.Count > 0)
+                Thread.Sleep(100);
+        } while (threads.Count > 0);
+    }
+
+    static void Answer(Form dialog)
+    {
+        // Mono's file dialogs run in a form of their own, with the dialog as its owner.
+        if (Field(dialog, "owner") is FileDialog fileDialog)
+        {
+            Console.WriteLine("FileDialog: " + (saveAs ?? "cancelled"));
+            if (saveAs != null)
+                ((ComboBox)Field(fileDialog, "fileNameComboBox")).Text = saveAs;
+            ((Button)Field(fileDialog, saveAs != null ? "openSaveButton" : "cancelButton")).PerformClick();
+            return;
         }
+        // Mono's message box paints its text itself, from this field.
+        var text = Field(dialog, "msgbox_text");
+        Console.WriteLine("MessageBox: " + (text ?? string.Join(" ", Texts(dialog))).ToString().Replace("\n", " "));
+        if (dialog.AcceptButton != null)
+            dialog.AcceptButton.PerformClick();
+        else
+            dialog.Close();
     }
 
     static object Field(object target, string name)

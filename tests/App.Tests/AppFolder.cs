@@ -20,6 +20,10 @@ public sealed class AppFolder : IDisposable
         var source = typeof(AppFolder).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "PageCallDir").Value;
         foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
         {
+            // A run left in the build folder (its database, logs, downloads) is not part of the app;
+            // the app's own content files (data/content) are.
+            if (new[] { "data", "error_log" }.Contains(file.Substring(source.Length).Split('/', '\\')[0]) && !file.Substring(source.Length).StartsWith(Path.Combine("data", "content")))
+                continue;
             var target = Path.Combine(Dir, file.Substring(source.Length));
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(file, target);
