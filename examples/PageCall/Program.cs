@@ -63,11 +63,12 @@ static class PageCall
                 Console.WriteLine("error: " + (ex.InnerException ?? ex).Message);
                 exitCode = 1;
             }
-            // Work the call started on other threads (a save dialog, a load) ends before the window.
+            // Work the call started on other threads (a save dialog, a load) ends before the window;
+            // a window it opened for the user (a popup) does not keep the run.
             for (int quiet = 0; quiet < 3; )
             {
                 Thread.Sleep(500);
-                quiet = Application.OpenForms.Count > 1 ? 0 : quiet + 1;
+                quiet = Application.OpenForms.Cast<Form>().Any(f => f != form && f.Modal) ? 0 : quiet + 1;
             }
             form.Invoke(new MethodInvoker(form.Close));
         }) { IsBackground = true }.Start();
