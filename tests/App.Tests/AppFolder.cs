@@ -61,13 +61,16 @@ public sealed class AppFolder : IDisposable
         }
     }
 
-    /// <summary>Runs one query on the app's database and returns the first column of every row.</summary>
-    public object[] Query(string sql)
+    /// <summary>Runs one query on the app's database, binding values to its ? in order, and returns the first column of every row.</summary>
+    public object[] Query(string sql, params object[] values)
     {
         using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Dir, "data", "db.sqlite")))
         {
             connection.Open();
-            using (var reader = new SQLiteCommand(sql, connection).ExecuteReader())
+            var command = new SQLiteCommand(sql, connection);
+            foreach (var value in values)
+                command.Parameters.Add(new SQLiteParameter { Value = value });
+            using (var reader = command.ExecuteReader())
             {
                 var rows = new System.Collections.Generic.List<object>();
                 while (reader.Read())

@@ -26,7 +26,7 @@ public class EdiScreensTests : IClassFixture<SyncedApp>
         string retorno = Directory.CreateDirectory(Path.Combine(app.Dir, name, "retorno")).FullName;
         app.Query("DELETE FROM EDI");
         app.Query("INSERT INTO EDI (EDICod, EDILayoutCod, CliCod, TPCod, RepEmpCod, CPCod, TipoTransmissao, PastaEnvio, PastaRetorno, FTPCaminho, FTPPorta, FTPLogin, FTPSenha, " +
-            $"FTPPastaEnvio, FTPPastaRetorno, DicionarioPeriodo, EstoquePeriodo, TipoLeituraArquivo) VALUES (1, {layout}, 1, 10, 1, {cpCod}, 1, '{envio}', '{retorno}', '', 0, '', '', '', '', 0, 0, 0)");
+            "FTPPastaEnvio, FTPPastaRetorno, DicionarioPeriodo, EstoquePeriodo, TipoLeituraArquivo) VALUES (1, ?, 1, 10, 1, ?, 1, ?, ?, '', 0, '', '', '', '', 0, 0, 0)", layout, cpCod, envio, retorno);
         return (envio, retorno);
     }
 
@@ -97,15 +97,15 @@ public class EdiScreensTests : IClassFixture<SyncedApp>
         var output = app.Call("importaPedidos");
 
         Assert.Contains("fnSwalMsgHtmlEDI(\"Importação finalizada\", \"1 pedido(s) importado(s) com sucesso.\", \"success\"", output);
-        var arq = Assert.Single(app.Query($"SELECT EDIArqCod FROM EDIArquivo WHERE NomeArquivoOriginal = '{file}' AND EDICod = 1 AND TipoArqCod = 1 AND Status = 1"));
-        var ped = Assert.Single(app.Query($"SELECT PedCod FROM EDIArquivo_Pedidos WHERE EDIArqCod = {arq}"));
-        Assert.Equal("1|" + pedCodEDI, Assert.Single(app.Query($"SELECT CliCod||'|'||TRIM(PedCodEDI) FROM Pedido WHERE PedCod = {ped}")));
-        var itens = app.Query($"SELECT ProdCod||'|'||QuantidadePedida||'|'||ValorUnitarioBruto||'|'||ValorDesconto||'|'||ValorUnitario FROM Pedido_Produto WHERE PedCod = {ped}");
+        var arq = Assert.Single(app.Query("SELECT EDIArqCod FROM EDIArquivo WHERE NomeArquivoOriginal = ? AND EDICod = 1 AND TipoArqCod = 1 AND Status = 1", file));
+        var ped = Assert.Single(app.Query("SELECT PedCod FROM EDIArquivo_Pedidos WHERE EDIArqCod = ?", arq));
+        Assert.Equal("1|" + pedCodEDI, Assert.Single(app.Query("SELECT CliCod||'|'||TRIM(PedCodEDI) FROM Pedido WHERE PedCod = ?", ped)));
+        var itens = app.Query("SELECT ProdCod||'|'||QuantidadePedida||'|'||ValorUnitarioBruto||'|'||ValorDesconto||'|'||ValorUnitario FROM Pedido_Produto WHERE PedCod = ?", ped);
         if (layout == 13)
         {
             Assert.Empty(itens);
-            Assert.Equal("2|0000001313|5", Assert.Single(app.Query($"SELECT TipoInconsistencia||'|'||ConteudoRetorno||'|'||Quantidade FROM EDIArquivo_RetornoInconsistencias WHERE EDIArqCod = {arq} AND PedCod = {ped}")));
-            Assert.Equal("2|Nenhum item adicionado ao pedido.", Assert.Single(app.Query($"SELECT PedStatusCod||'|'||Observacoes FROM Pedido WHERE PedCod = {ped}")));
+            Assert.Equal("2|0000001313|5", Assert.Single(app.Query("SELECT TipoInconsistencia||'|'||ConteudoRetorno||'|'||Quantidade FROM EDIArquivo_RetornoInconsistencias WHERE EDIArqCod = ? AND PedCod = ?", arq, ped)));
+            Assert.Equal("2|Nenhum item adicionado ao pedido.", Assert.Single(app.Query("SELECT PedStatusCod||'|'||Observacoes FROM Pedido WHERE PedCod = ?", ped)));
             return;
         }
         var item = ((string)Assert.Single(itens)).Split('|');
@@ -124,8 +124,8 @@ public class EdiScreensTests : IClassFixture<SyncedApp>
         Assert.Contains("fnNotifyMsg(\"Importação de Pedidos\", \"CNPJ <b>99.999.999/0001-99</b> inválido e/ou não disponível.\", \"error\"", output);
         Assert.Contains("fnSwalMsgHtmlEDI(\"Importação finalizada\", \"1 pedido(s) importado(s) com sucesso.<br/>Erro na importação de 1 pedido(s).\", \"warning\"", output);
         var arq = Assert.Single(app.Query("SELECT EDIArqCod FROM EDIArquivo WHERE NomeArquivoOriginal = 'IMPPED.xlsx' AND EDICod = 0"));
-        var ped = Assert.Single(app.Query($"SELECT PedCod FROM EDIArquivo_Pedidos WHERE EDIArqCod = {arq}"));
-        Assert.Equal("1|0|10|102|5", Assert.Single(app.Query($"SELECT P.CliCod||'|'||P.PedCodEDI||'|'||P.TPCod||'|'||I.ProdCod||'|'||I.QuantidadePedida FROM Pedido P JOIN Pedido_Produto I ON I.PedCod = P.PedCod WHERE P.PedCod = {ped}")));
+        var ped = Assert.Single(app.Query("SELECT PedCod FROM EDIArquivo_Pedidos WHERE EDIArqCod = ?", arq));
+        Assert.Equal("1|0|10|102|5", Assert.Single(app.Query("SELECT P.CliCod||'|'||P.PedCodEDI||'|'||P.TPCod||'|'||I.ProdCod||'|'||I.QuantidadePedida FROM Pedido P JOIN Pedido_Produto I ON I.PedCod = P.PedCod WHERE P.PedCod = ?", ped)));
     }
 
     [Fact]
@@ -144,9 +144,9 @@ public class EdiScreensTests : IClassFixture<SyncedApp>
         // Line 03 reports the order as refused (3), as its status 2 in the app says; item 04 as not billed, reason 9.
         Assert.Matches($@"(?m)^03;{C};1212;0;\d{{8}};\d{{6}};[\d.]+;3;;$", texto);
         Assert.Matches($@"(?m)^04;{C};1212;1;{E};0;3;9;$", texto);
-        Assert.Equal("2", app.Query($"SELECT Status FROM EDIArquivo WHERE EDIArqCod = {arq}")[0].ToString());
-        Assert.Equal($"2|{nome}", Assert.Single(app.Query($"SELECT TipoArqCod||'|'||NomeArquivoOriginal FROM EDIArquivo WHERE EDIArqCodOrigem = {arq}")));
-        Assert.Contains("Disponibilização do retorno.", app.Query($"SELECT Evento FROM EDIArquivo_Eventos WHERE EDIArqCod = {arq}"));
+        Assert.Equal("2", app.Query("SELECT Status FROM EDIArquivo WHERE EDIArqCod = ?", arq)[0].ToString());
+        Assert.Equal($"2|{nome}", Assert.Single(app.Query("SELECT TipoArqCod||'|'||NomeArquivoOriginal FROM EDIArquivo WHERE EDIArqCodOrigem = ?", arq)));
+        Assert.Contains("Disponibilização do retorno.", app.Query("SELECT Evento FROM EDIArquivo_Eventos WHERE EDIArqCod = ?", arq));
     }
 
     [Fact]

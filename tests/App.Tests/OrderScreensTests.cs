@@ -140,7 +140,7 @@ public class OrderScreensTests : IClassFixture<SyncedApp>
     {
         Assert.Equal("true", Returned(app.Call("salvaPedido", Order(2))).Value);
         var pedCod = (long)app.Query("SELECT PedCod FROM Pedido WHERE PedCodPDV = 0 AND CliCod = 1").Single();
-        Assert.Equal(new object[] { "101|10|8.075|80.75" }, app.Query($"SELECT ProdCod||'|'||QuantidadePedida||'|'||ValorUnitario||'|'||ValorTotalMercadoria FROM Pedido_Produto WHERE PedCod = {pedCod}"));
+        Assert.Equal(new object[] { "101|10|8.075|80.75" }, app.Query("SELECT ProdCod||'|'||QuantidadePedida||'|'||ValorUnitario||'|'||ValorTotalMercadoria FROM Pedido_Produto WHERE PedCod = ?", pedCod));
 
         var invoiced = app.Query("SELECT PedCod FROM Pedido WHERE PedCodPDV = 5001").Single();
         var output = app.Call("getPedido", pedCod, "--then", "getPedido", invoiced, "--then", "deletaPedido", pedCod);
@@ -154,7 +154,7 @@ public class OrderScreensTests : IClassFixture<SyncedApp>
         Assert.Equal("000123456", returns[1].Element("NotasFiscais").Elements().Single().Element("Numero").Value);
 
         Assert.Equal("true", returns[2].Value);
-        Assert.Equal(new object[] { 0L, 0L }, app.Query($"SELECT COUNT(*) FROM Pedido WHERE PedCod = {pedCod} UNION ALL SELECT COUNT(*) FROM Pedido_Produto WHERE PedCod = {pedCod}"));
+        Assert.Equal(new object[] { 0L, 0L }, app.Query("SELECT COUNT(*) FROM Pedido WHERE PedCod = ? UNION ALL SELECT COUNT(*) FROM Pedido_Produto WHERE PedCod = ?", pedCod, pedCod));
     }
 
     [Fact]

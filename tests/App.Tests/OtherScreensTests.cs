@@ -27,7 +27,7 @@ public class OtherScreensTests : IClassFixture<SyncedApp>
 
     static string[] Results(string output) => output.Split('\n').Where(l => l.StartsWith("=> ")).Select(l => l.Trim()).ToArray();
 
-    long PedCod(long pedCodPDV) => (long)App.Query("SELECT PedCod FROM Pedido WHERE PedCodPDV = " + pedCodPDV)[0];
+    long PedCod(long pedCodPDV) => (long)App.Query("SELECT PedCod FROM Pedido WHERE PedCodPDV = ?", pedCodPDV)[0];
 
     string Devolucao(long pedCodPDV, long mDevCod, long prodCod, string valor) =>
         "{\"Pedido\":{\"PedCod\":" + PedCod(pedCodPDV) + ",\"PedCodPDV\":" + pedCodPDV + "},\"MotivoDevolucao\":{\"MDevCod\":" + mDevCod + "},\"Valor\":" + valor +
@@ -136,7 +136,7 @@ public class OtherScreensTests : IClassFixture<SyncedApp>
 
         Assert.Equal(new[] { "=> true", "=> true" }, Results(output));
         Assert.Equal("fnCarregaDevolucoes(\"[]\")", Lines(output, "fnCarregaDevolucoes").Single().Trim());
-        Assert.Equal(0L, App.Query("SELECT COUNT(*) FROM DevolucaoPedido_Produto WHERE DevPedCod = " + next).Single());
+        Assert.Equal(0L, App.Query("SELECT COUNT(*) FROM DevolucaoPedido_Produto WHERE DevPedCod = ?", next).Single());
     }
 
     // A16: each report sends its page function; dates are {d±N} days from today, args split on '|'.

@@ -49,12 +49,12 @@ public class ServerJobsTests : IClassFixture<SyncedApp>
 
         var output = app.Call("enviaPedido", pedido(saved));
         Assert.EndsWith("=> true", output.Trim());
-        const string sent = "SELECT PedCodPDV || ' ' || PedStatusCod || ' ' || (SELECT COUNT(*) FROM Pedido_Produto PP WHERE PP.PedCod = P.PedCod) FROM Pedido P WHERE PedCod = ";
-        Assert.Equal(new object[] { "5007 1 1" }, app.Query(sent + saved));
+        const string sent = "SELECT PedCodPDV || ' ' || PedStatusCod || ' ' || (SELECT COUNT(*) FROM Pedido_Produto PP WHERE PP.PedCod = P.PedCod) FROM Pedido P WHERE PedCod = ?";
+        Assert.Equal(new object[] { "5007 1 1" }, app.Query(sent, saved));
         Assert.Contains("5007", synced.Server.State("pedidos/5007.txt"));
 
         Assert.EndsWith("=> true", app.Call("realizaSincronizacao", "DEMO-TOKEN").Trim());
-        Assert.Equal(new object[] { "5007 1 1" }, app.Query(sent + saved));
+        Assert.Equal(new object[] { "5007 1 1" }, app.Query(sent, saved));
     }
 
     [Fact]
@@ -68,7 +68,7 @@ public class ServerJobsTests : IClassFixture<SyncedApp>
         var saved = app.Query("SELECT MAX(DevPedCod) FROM DevolucaoPedido WHERE DevPedCodPDV = 0")[0];
 
         Assert.EndsWith("=> true", app.Call("enviaDevolucao", devolucao(saved)).Trim());
-        Assert.Equal(new object[] { "802 1" }, app.Query("SELECT DevPedCodPDV || ' ' || Status FROM DevolucaoPedido WHERE DevPedCod = " + saved));
+        Assert.Equal(new object[] { "802 1" }, app.Query("SELECT DevPedCodPDV || ' ' || Status FROM DevolucaoPedido WHERE DevPedCod = ?", saved));
 
         // The invoice is picked from data/devolucao in the app folder.
         File.WriteAllText(Path.Combine(app.Dir, "data", "devolucao", "nf-802.xml"), "<nfe>802</nfe>");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SQLite;
 using System.Linq;
 using PE_TorlaTix_v10.Controllers;
 
@@ -181,8 +182,13 @@ namespace PE_TorlaTix_v10.Util
                 long estCod;
                 // The state is the given client's. A missing or non-numeric value leaves estCod
                 // at 0, which then matches only rows with EstCod 0.
-                var lstEstCod = Functions.ReturnString("SELECT EstCod FROM Cliente WHERE CliCod = " + cliCod.ToString(), strArquivo, strMetodo);
-                long.TryParse(lstEstCod, out estCod);
+                using (var sqlConn = new SQLiteConnection(Functions.strConn))
+                using (var sqlCmd = new SQLiteCommand("SELECT EstCod FROM Cliente WHERE CliCod = @CliCod", sqlConn))
+                {
+                    sqlCmd.Parameters.AddWithValue("@CliCod", cliCod);
+                    sqlConn.Open();
+                    long.TryParse(Convert.ToString(sqlCmd.ExecuteScalar()), out estCod);
+                }
 
                 // Only the first product row for that state is used. If there is none, no ST is
                 // charged.
