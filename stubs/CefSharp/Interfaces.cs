@@ -4,11 +4,9 @@ using System;
 
 namespace CefSharp
 {
-    /// <summary>A browser control: its address and the browser behind it.</summary>
+    /// <summary>A browser control: the browser behind it.</summary>
     public interface IWebBrowser
     {
-        string Address { get; }
-        bool IsLoading { get; }
         IBrowser GetBrowser();
     }
 
@@ -21,8 +19,6 @@ namespace CefSharp
     /// <summary>A frame of a page; the stand-in only has a main frame.</summary>
     public interface IFrame
     {
-        string Url { get; }
-        bool IsMain { get; }
         void LoadUrl(string url);
     }
 
@@ -47,12 +43,10 @@ namespace CefSharp
         bool OnFileDialog(IWebBrowser chromiumWebBrowser, IBrowser browser, string title, string defaultFilePath);
     }
 
-    /// <summary>Browser creation, popup and close notifications.</summary>
+    /// <summary>Browser creation and popup notifications.</summary>
     public interface ILifeSpanHandler
     {
-        bool DoClose(IWebBrowser chromiumWebBrowser, IBrowser browser);
         void OnAfterCreated(IWebBrowser chromiumWebBrowser, IBrowser browser);
-        void OnBeforeClose(IWebBrowser chromiumWebBrowser, IBrowser browser);
         bool OnBeforePopup(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, string targetUrl,
             string targetFrameName, WindowOpenDisposition targetDisposition, bool userGesture,
             IPopupFeatures popupFeatures, IWindowInfo windowInfo, IBrowserSettings browserSettings,
@@ -62,14 +56,11 @@ namespace CefSharp
     /// <summary>Features a page asked for when opening a popup.</summary>
     public interface IPopupFeatures
     {
-        int? Width { get; }
-        int? Height { get; }
     }
 
     /// <summary>Window a popup would be created in.</summary>
     public interface IWindowInfo
     {
-        string WindowName { get; }
     }
 
     /// <summary>Settings a popup would be created with.</summary>
@@ -80,56 +71,34 @@ namespace CefSharp
     /// <summary>Where a page asked to open a link.</summary>
     public enum WindowOpenDisposition
     {
-        Unknown,
-        CurrentTab,
-        SingletonTab,
-        NewForegroundTab,
-        NewBackgroundTab,
-        NewPopup,
-        NewWindow,
-        SaveToDisk,
-        OffTheRecord,
-        IgnoreAction
+        NewPopup
     }
 
     /// <summary>A frame finished loading; HttpStatusCode is 0 when no response was received.</summary>
     public class FrameLoadEndEventArgs : EventArgs
     {
-        public FrameLoadEndEventArgs(IBrowser browser, IFrame frame, string url, int httpStatusCode)
+        public FrameLoadEndEventArgs(int httpStatusCode)
         {
-            Browser = browser;
-            Frame = frame;
-            Url = url;
             HttpStatusCode = httpStatusCode;
         }
 
-        public IBrowser Browser { get; }
-        public IFrame Frame { get; }
-        public string Url { get; }
         public int HttpStatusCode { get; }
     }
 
     /// <summary>The browser started (IsLoading true) or finished (false) loading.</summary>
     public class LoadingStateChangedEventArgs : EventArgs
     {
-        public LoadingStateChangedEventArgs(IBrowser browser, bool isLoading)
+        public LoadingStateChangedEventArgs(bool isLoading)
         {
-            Browser = browser;
             IsLoading = isLoading;
         }
 
-        public IBrowser Browser { get; }
         public bool IsLoading { get; }
     }
 
-    /// <summary>The browser behind a control became ready.</summary>
+    /// <summary>The browser behind a control became ready; the stand-in raises no such event.</summary>
     public class IsBrowserInitializedChangedEventArgs : EventArgs
     {
-        public IsBrowserInitializedChangedEventArgs(bool isBrowserInitialized)
-        {
-            IsBrowserInitialized = isBrowserInitialized;
-        }
-
         public bool IsBrowserInitialized { get; }
     }
 
@@ -137,7 +106,5 @@ namespace CefSharp
     public class JavascriptResponse
     {
         public bool Success { get; set; }
-        public string Message { get; set; }
-        public object Result { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for CefSharp's embedded Chromium: it renders nothing. This file holds the
 // repository of .NET objects a page could call; here it only keeps them by name.
-using System;
 using System.Collections.Generic;
 
 namespace CefSharp
@@ -13,29 +12,15 @@ namespace CefSharp
         /// <summary>Registers <paramref name="value"/> under <paramref name="name"/>; a name can be registered once.</summary>
         public void Register(string name, object value, bool isAsync = false)
         {
-            if (name == null)
-                throw new ArgumentNullException(nameof(name));
-            if (value == null)
-                throw new ArgumentNullException(nameof(value));
             lock (objects)
-            {
-                if (objects.ContainsKey(name))
-                    throw new ArgumentException("An object is already registered with the name " + name + ".", nameof(name));
                 objects.Add(name, value);
-            }
-        }
-
-        public bool IsBound(string name)
-        {
-            lock (objects)
-                return name != null && objects.ContainsKey(name);
         }
 
         /// <summary>The object registered under <paramref name="name"/>, or null.</summary>
         public object GetObject(string name)
         {
             lock (objects)
-                return name != null && objects.TryGetValue(name, out object value) ? value : null;
+                return objects.TryGetValue(name, out object value) ? value : null;
         }
     }
 }

@@ -22,8 +22,6 @@ namespace CefSharp.WinForms
         private readonly Frame mainFrame;
         private readonly Browser browser;
         private string pendingAddress;
-        private volatile string address;
-        private volatile bool isLoading;
         private int initialized;
 
         /// <summary>
@@ -52,12 +50,6 @@ namespace CefSharp.WinForms
         /// <summary>Raised from a background thread when a load starts (IsLoading true) and after FrameLoadEnd (false).</summary>
         public event EventHandler<LoadingStateChangedEventArgs> LoadingStateChanged;
 
-        /// <summary>Raised from a background thread once, before the first load.</summary>
-        public event EventHandler<IsBrowserInitializedChangedEventArgs> IsBrowserInitializedChanged;
-
-        public string Address => address;
-        public bool IsLoading => isLoading;
-        public bool IsBrowserInitialized => Volatile.Read(ref initialized) != 0;
         public JavascriptObjectRepository JavascriptObjectRepository { get; } = new JavascriptObjectRepository();
         public IContextMenuHandler MenuHandler { get; set; }
         public IJsDialogHandler JsDialogHandler { get; set; }
@@ -95,8 +87,6 @@ namespace CefSharp.WinForms
 
         private void Navigate(string url)
         {
-            address = url;
-            mainFrame.Url = url;
             ShowLine("Address: " + url);
             Interlocked.Exchange(ref pendingAddress, url);
             if (IsHandleCreated)
@@ -118,24 +108,16 @@ namespace CefSharp.WinForms
         private async Task LoadAsync(string url)
         {
             if (Interlocked.Exchange(ref initialized, 1) == 0)
-            {
-                IsBrowserInitializedChanged?.Invoke(this, new IsBrowserInitializedChangedEventArgs(true));
                 LifeSpanHandler?.OnAfterCreated(this, browser);
-            }
-            isLoading = true;
-            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(browser, true));
+            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(true));
 
-            string finalUrl = url;
             int status;
             if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
                 try
                 {
                     using (HttpResponseMessage response = await Http.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false))
-                    {
                         status = (int)response.StatusCode;
-                        finalUrl = response.RequestMessage?.RequestUri?.AbsoluteUri ?? url;
-                    }
                 }
                 catch (Exception)
                 {
@@ -148,13 +130,11 @@ namespace CefSharp.WinForms
                 status = File.Exists(path) ? 200 : 404;
             }
 
-            mainFrame.Url = finalUrl;
-            ShowLine("FrameLoadEnd " + status + " " + finalUrl);
-            isLoading = false;
+            ShowLine("FrameLoadEnd " + status + " " + url);
             if (IsDisposed || Disposing)
                 return;
-            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(browser, mainFrame, finalUrl, status));
-            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(browser, false));
+            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(status));
+            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(false));
         }
 
         private void FlushText()
@@ -191,10 +171,6 @@ namespace CefSharp.WinForms
             {
                 this.owner = owner;
             }
-
-            public string Url { get; set; }
-
-            public bool IsMain => true;
 
             public void LoadUrl(string url) => owner.Navigate(url);
         }
