@@ -10,6 +10,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 
@@ -147,9 +149,11 @@ namespace ReplacementServer
         {
             if (Get(query, "strEnvPedDevNF") == "1")
             {
-                string fileName;
-                byte[] file = Multipart.FilePart(body, contentType, "file", out fileName);
-                return store.ReceiveReturnInvoice(Get(query, "tkn"), Get(query, "devPedCod"), fileName, file);
+                // The one multipart/form-data part, "file", that WebClient.UploadFile sends.
+                var content = new ByteArrayContent(body);
+                content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
+                HttpContent file = content.ReadAsMultipartAsync().Result.Contents.FirstOrDefault(c => c.Headers.ContentDisposition?.Name?.Trim('"') == "file");
+                return store.ReceiveReturnInvoice(Get(query, "tkn"), Get(query, "devPedCod"), file?.Headers.ContentDisposition.FileName?.Trim('"'), file?.ReadAsByteArrayAsync().Result);
             }
             var form = Form(Encoding.UTF8.GetString(body));
             string tkn = Get(form, "tkn");
@@ -186,50 +190,6 @@ namespace ReplacementServer
                 if (!d.ContainsKey(k)) d[k] = eq < 0 ? "" : pair.Substring(eq + 1);
             }
             return d;
-        }
-    }
-
-    // The one multipart/form-data part that WebClient.UploadFile sends.
-    internal static class Multipart
-    {
-        public static byte[] FilePart(byte[] body, string contentType, string field, out string fileName)
-        {
-            fileName = null;
-            int b = contentType.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
-            if (b < 0) return null;
-            string boundary = contentType.Substring(b + 9).Split(';')[0].Trim().Trim('"');
-            byte[] delim = Encoding.ASCII.GetBytes("--" + boundary);
-            int pos = IndexOf(body, delim, 0);
-            while (pos >= 0)
-            {
-                int headStart = pos + delim.Length + 2;
-                int headEnd = IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), headStart);
-                if (headEnd < 0) return null;
-                int next = IndexOf(body, Encoding.ASCII.GetBytes("\r\n--" + boundary), headEnd + 4);
-                if (next < 0) return null;
-                string head = Encoding.UTF8.GetString(body, headStart, headEnd - headStart);
-                if (head.IndexOf("name=\"" + field + "\"", StringComparison.OrdinalIgnoreCase) >= 0)
-                {
-                    int f = head.IndexOf("filename=\"", StringComparison.OrdinalIgnoreCase);
-                    fileName = f < 0 ? "" : head.Substring(f + 10, head.IndexOf('"', f + 10) - f - 10);
-                    var data = new byte[next - headEnd - 4];
-                    Array.Copy(body, headEnd + 4, data, 0, data.Length);
-                    return data;
-                }
-                pos = next + 2;
-            }
-            return null;
-        }
-
-        private static int IndexOf(byte[] hay, byte[] needle, int from)
-        {
-            for (int i = Math.Max(from, 0); i <= hay.Length - needle.Length; i++)
-            {
-                int j = 0;
-                while (j < needle.Length && hay[i + j] == needle[j]) j++;
-                if (j == needle.Length) return i;
-            }
-            return -1;
         }
     }
 }
