@@ -162,14 +162,16 @@ namespace EDICore
                 var hostAddress = edi.CaminhoTransmissao.ToLower().Replace("sftp://", "");
 
                 using (SftpClient conn = new SftpClient(hostAddress,
+                                                            edi.PortaFTP > 0 ? edi.PortaFTP : 22,
                                                             edi.UsuarioFTP,
                                                             edi.SenhaFTP))
                 {
                     conn.Connect();
 
-                    var baseDirectory = conn.WorkingDirectory;
+                    // A relative folder is taken from the working directory, joined with "/"
+                    // whatever the local system.
                     if (!string.IsNullOrEmpty(edi.PastaEnvioFTP))
-                        conn.ChangeDirectory(Path.Combine(baseDirectory, edi.PastaEnvioFTP));
+                        conn.ChangeDirectory(edi.PastaEnvioFTP);
 
                     var files = conn.ListDirectory(conn.WorkingDirectory);
                     if (files != null)
@@ -182,9 +184,8 @@ namespace EDICore
                                 var localFile = Path.Combine(localPath, file.Name);
                                 if (string.IsNullOrEmpty(edi.InicialArquivoPedido) || file.Name.Trim().ToUpper().StartsWith(edi.InicialArquivoPedido.Trim().ToUpper()))
                                 {
-                                    // File.OpenWrite does not truncate, so a shorter new download
-                                    // over an older, longer file keeps the old trailing bytes.
-                                    using (Stream fileStream = File.OpenWrite(localFile))
+                                    // File.Create truncates an older file of the same name.
+                                    using (Stream fileStream = File.Create(localFile))
                                         conn.DownloadFile(file.Name, fileStream);
 
                                     if (File.Exists(localFile))
@@ -337,36 +338,35 @@ namespace EDICore
 
                     FileInfo fileInfo = new FileInfo(filePath);
                     StreamReader reader = null;
-                    // The reader is never disposed here, so the file stays open until the object
-                    // is finalized.
-                    reader = fileInfo.OpenText();
-
-                    string linha = reader.ReadLine();
-                    while (linha != null)
+                    using (reader = fileInfo.OpenText())
                     {
-                        if (!string.IsNullOrEmpty(linha))
+                        string linha = reader.ReadLine();
+                        while (linha != null)
                         {
-                            // Lines with fewer than three fields throw IndexOutOfRange here, and
-                            // that stops the rest of the file.
-                            var itens = linha.Split(new string[] { "|" }, StringSplitOptions.None);
-
-                            string retorno = string.Empty;
-                            int idCampanhaPedido = 0;
-                            int.TryParse(itens[0], out idCampanhaPedido);
-
-                            if (idCampanhaPedido > 0)
+                            if (!string.IsNullOrEmpty(linha))
                             {
-                                if (isIndustria)
-                                    retorno = client.AtualizarPedidoPeloProvedor(edi.TokenWebService, edi.WSF_ParametroCNPJ, idCampanhaPedido, itens[1], itens[2]);
-                                else
-                                    retorno = client.AtualizarPedidoPeloDistribuidor(edi.TokenWebService, edi.WSF_ParametroCNPJ, idCampanhaPedido, itens[1], itens[2]);
+                                // Lines with fewer than three fields throw IndexOutOfRange here, and
+                                // that stops the rest of the file.
+                                var itens = linha.Split(new string[] { "|" }, StringSplitOptions.None);
 
-                                if (!string.IsNullOrEmpty(retorno))
-                                    SaveException("Retorno WebService  - Pedido " + idCampanhaPedido.ToString() + " (Essa mensagem não é um erro): " + retorno, "SendWSFileNortadex", null, edi.EDICod);
+                                string retorno = string.Empty;
+                                int idCampanhaPedido = 0;
+                                int.TryParse(itens[0], out idCampanhaPedido);
+
+                                if (idCampanhaPedido > 0)
+                                {
+                                    if (isIndustria)
+                                        retorno = client.AtualizarPedidoPeloProvedor(edi.TokenWebService, edi.WSF_ParametroCNPJ, idCampanhaPedido, itens[1], itens[2]);
+                                    else
+                                        retorno = client.AtualizarPedidoPeloDistribuidor(edi.TokenWebService, edi.WSF_ParametroCNPJ, idCampanhaPedido, itens[1], itens[2]);
+
+                                    if (!string.IsNullOrEmpty(retorno))
+                                        SaveException("Retorno WebService  - Pedido " + idCampanhaPedido.ToString() + " (Essa mensagem não é um erro): " + retorno, "SendWSFileNortadex", null, edi.EDICod);
+                                }
                             }
-                        }
 
-                        linha = reader.ReadLine();
+                            linha = reader.ReadLine();
+                        }
                     }
 
                     enviouArquivo = true;
@@ -525,6 +525,7 @@ namespace EDICore
                             }
                         }
 
+                        SaveException(wex.Message, "GetAPIFilesFidelize (WebException) - Erro durante busca de arquivos da API (Fidelize).", null, edi.EDICod);
                         break;
                     }
                 }
@@ -598,8 +599,8 @@ namespace EDICore
                         }
                     }
 
-                    // Any WebException that is not a token refresh ends the loop without being
-                    // logged.
+                    // Any WebException that is not a token refresh is logged and ends the loop.
+                    SaveException(wex.Message, "SendQueryAPIFidelize (WebException) - Erro durante execução de query (" + query + "). Retorno: " + result, null, edi.EDICod);
                     break;
                 }
                 catch (Exception ex)
@@ -857,8 +858,7 @@ namespace EDICore
         }
 
         /// <summary>
-        /// SFTP upload. The source FileStream is not disposed, so the local file stays open after
-        /// this returns.
+        /// SFTP upload; the local file is closed again when it returns.
         /// </summary>
         public static Boolean SendSFTPFile(EDIArquivo arquivo)
         {
@@ -867,24 +867,26 @@ namespace EDICore
             try
             {
                 using (SftpClient conn = new SftpClient(edi.CaminhoTransmissao.ToLower().Replace("sftp://", ""),
+                                                            edi.PortaFTP > 0 ? edi.PortaFTP : 22,
                                                             edi.UsuarioFTP,
                                                             edi.SenhaFTP))
                 {
                     conn.Connect();
 
-                    var baseDirectory = conn.WorkingDirectory;
                     if (!string.IsNullOrEmpty(edi.PastaRetornoFTP))
-                        conn.ChangeDirectory(Path.Combine(baseDirectory, edi.PastaRetornoFTP));
+                        conn.ChangeDirectory(edi.PastaRetornoFTP);
 
 
-                    FileStream sourceFile = new FileStream(arquivo.CaminhoArquivo, FileMode.Open);
-                    // A constructor never returns null, so this branch always runs once opening
-                    // succeeds.
-                    if (sourceFile != null)
+                    using (FileStream sourceFile = new FileStream(arquivo.CaminhoArquivo, FileMode.Open))
                     {
-                        conn.UploadFile(sourceFile, arquivo.NomeArquivo);
+                        // A constructor never returns null, so this branch always runs once opening
+                        // succeeds.
+                        if (sourceFile != null)
+                        {
+                            conn.UploadFile(sourceFile, arquivo.NomeArquivo);
 
-                        return true;
+                            return true;
+                        }
                     }
                 }
             }

@@ -103,12 +103,13 @@ namespace EDICore
                 }
 
                 DirectoryInfo directoryInfoReceber = new DirectoryInfo(pathRecebe);
+                string arquivoPedidosJson = DateTime.Now.ToString("yyyyMMddHHss") + ".txt";
                 if (pedidosJson.Count > 0)
                 {
-                    // Creates an empty marker file so the loop below has at least one file to
-                    // attach the web-service orders to. The handle is closed at once, so the file
-                    // can later be moved.
-                    using (System.IO.FileStream f = System.IO.File.Create(Path.Combine(pathRecebe, DateTime.Now.ToString("yyyyMMddHHss") + ".txt")))
+                    // Creates an empty marker file so the loop below has a file to attach the
+                    // web-service orders to. The handle is closed at once, so the file can later
+                    // be moved.
+                    using (System.IO.FileStream f = System.IO.File.Create(Path.Combine(pathRecebe, arquivoPedidosJson)))
                     {
                         // Web-service orders are returned one per entry, not grouped per file.
                         edi.RetornoPorPedido = true;
@@ -148,10 +149,10 @@ namespace EDICore
                     PedidoItem itemDistribuidora = null;
                     List<PedidoItemDistribuidoraProduto> listaProdutoDistribuidora = null;
 
-                    // The web-service orders are attached to every file enumerated in this pass.
-                    // The line++ pushes the counter past 1 so a return entry is produced even
-                    // though the empty marker file has no lines.
-                    if (pedidosJson.Count > 0)
+                    // The web-service orders are attached to the marker file only. The line++
+                    // pushes the counter past 1 so a return entry is produced even though the
+                    // empty marker file has no lines.
+                    if (pedidosJson.Count > 0 && fileInfo.Name == arquivoPedidosJson)
                     {
                         pedidos = pedidosJson;
                         codigoTipo = 1;
@@ -1208,7 +1209,7 @@ namespace EDICore
                                                         objPedido.Espelho = true;
                                                         objPedido.PedCod = ++pedcod;
                                                         objPedido.PedCodCliente = line_.Substring(16, 12);
-                                                        if (string.IsNullOrEmpty(objPedido.PedCodCliente))
+                                                        if (string.IsNullOrWhiteSpace(objPedido.PedCodCliente))
                                                             objPedido.PedCodCliente = line_.Substring(44, 12);
                                                         objPedido.PedCodEDI = objPedido.PedCodCliente;
                                                         // Substring always returns 16 characters here, so

@@ -10,7 +10,7 @@ using static EdiFolder;
 // E1 (read from a folder) and E4 (return files written and copied to the return folder).
 public class LeituraTests
 {
-    const string C = "11222333000181", D = "44555666000172", E = "7891000100103", E14 = "0" + E;
+    const string C = "11222333000181", CF = "11.222.333/0001-81", D = "44555666000172", E = "7891000100103", E14 = "0" + E;
 
     static object[] Row(int layout, string file, string pedCodEDI, string item, string cli, string[] lines, params string[] ret)
         => new object[] { layout, file, pedCodEDI, item, cli, lines, ret };
@@ -27,9 +27,9 @@ public class LeituraTests
         Row(13, "P13.TXT", "0000013", "1313", "1013", new[] { "1001013", "20000013", "7000000131300005" },
             $@"^01{C}000000 {{8}}$", @"^080000001313000020{13}$", @"^0900010{22}13$"),
         Row(15, "OLPED15.TXT", "1515", E, C, new[] { "00;" + D, $"01;{C};1515;01012024;30;CLI15", $"02;;;;{E};5;0" },
-            $@"^03;{C};1515;4242;\d{{8}};\d{{6}};0\.00;2;0;$", $@"^04;{C};1515;1;{E};2;2;0;$"),
+            $@"^03;{C};1515;4242;\d{{8}};\d{{6}};0\.00;2;0;$", $@"^04;{C};1515;1;{E};2;2;00;$"),
         Row(66, "P66.TXT", "6666", E, C, new[] { "0;6666", "1;" + C, $"2;{E};0;5;BI66" },
-            $@"^04;{C};6666;1;{E};5;1;0;0\.00;;$"),
+            $@"^04;{C};6666;1;{E};5;1;00;0\.00;;$"),
         Row(26, "P26.PED", "000002626", E, C, new[] { Fx(40, 0, "01", 2, "1.05", 8, C, 31, "000002626"), Fx(23, 0, "032", 3, E, 16, "0000005") },
             $@"^011\.05  {C}000002626000000424200$", $@"^022{E}000000200$", "^0900010000000200$"),
         Row(65, "P65.PED", "0000006565", E, C, new[] { Fx(40, 0, "01", 2, "1.00", 8, C, 28, "0000006565"), Fx(23, 0, "032", 3, E, 16, "0000005") },
@@ -96,9 +96,10 @@ public class LeituraTests
         }
     }
 
-    // The order as PedidoImportarController.GeraRetornos hands it to GeraRetorno: client,
-    // distributor and the local order number from the database, each item with its billed
-    // quantity (2 of 5 here), and the order's status in the database (5, partly served).
+    // The order as PedidoImportarController.GeraRetornos hands it to GeraRetorno: client (its
+    // CNPJ formatted, as the app keeps it), distributor and the local order number from the
+    // database, each item with its billed quantity (2 of 5 here), and the order's status in the
+    // database (5, partly served).
     static EDIArquivo AsApp(EDIArquivo read) => new EDIArquivo
     {
         NomeArquivo = read.NomeArquivo,
@@ -107,7 +108,7 @@ public class LeituraTests
         EDI = read.EDI,
         Pedidos = read.Pedidos.Select(p => new Pedido
         {
-            CliCNPJ = p.CliCNPJ ?? C,
+            CliCNPJ = p.CliCNPJ == null || p.CliCNPJ == C ? CF : p.CliCNPJ,
             CliCodBI = "1013",
             DistCNPJ = D,
             PedCod = 4242,
@@ -178,6 +179,17 @@ public class LeituraTests
             var arq = Assert.Single(Leitura.RealizaLeitura(f.Edi));
             Assert.Equal("P8.TXT", arq.NomeArquivoOriginal);
             Assert.Equal("808", Assert.Single(arq.Pedidos).PedCodEDI);
+        }
+    }
+
+    [Fact]
+    public void Layout22_takes_the_second_order_code_when_the_first_is_blank()
+    {
+        using (var f = new EdiFolder(22))
+        {
+            f.Put("P22.TXT", Fx(124, 0, "1", 1, "0" + C, 44, "000000002222", 58, D, 80, new string('1', 44)));
+
+            Assert.Equal("000000002222", Assert.Single(Assert.Single(Leitura.RealizaLeitura(f.Edi)).Pedidos).PedCodEDI);
         }
     }
 

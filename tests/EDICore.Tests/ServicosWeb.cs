@@ -68,7 +68,8 @@ public class ServicosWebTests : IClassFixture<EdiServices>
         Assert.Equal(new[] { "7891000100011:6:90001", "7891000100028:2:90002" }, pedido.Itens.Select(i => i.ProdEAN + ":" + i.Quantidade + ":" + i.PICodEDI));
 
         pedido.Itens[0].QuantidadeFaturada = 6;
-        Assert.NotNull(EDICore.Retorno.Retorno.GeraRetorno(arquivo));
+        var retorno = EDICore.Retorno.Retorno.GeraRetorno(arquivo);
+        using (File.OpenWrite(retorno.CaminhoArquivo)) { } // the send closed the file
 
         Assert.Equal(new[] { "AtualizarPedidoPeloProvedor|TVS-IND-1|11111111000191|7001|90001;6;33333333000234;ATENDIDO;90002;0;33333333000234;NÃO ATENDIDO|" },
             File.ReadAllLines(Path.Combine(servicos.RecordDir, "nortadex-atualizacoes.txt")));
@@ -92,8 +93,10 @@ public class ServicosWebTests : IClassFixture<EdiServices>
         Assert.Equal(new[] { "7891000100011:4:7.5", "7891000100028:1:0" },
             pedido.Itens.Select(i => i.ProdEAN + ":" + i.Quantidade + ":" + i.Desconto.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
-        // 8802 was set as imported on the server, so the next read (same, now valid token) gets only 8801.
+        // 8802 was set as imported on the server, so the next read (same, now valid token) gets only 8801,
+        // once, though another file waits in the inbox.
         edi.WSF_PedCodEDI.Clear();
+        File.WriteAllText(Path.Combine(Functions.pathFiles, "772002", "envio", "outro.txt"), "");
         Assert.Equal(new[] { "8801" }, EDICore.Leitura.RealizaLeitura(edi).SelectMany(a => a.Pedidos).Select(p => p.PedCodEDI));
     }
 }

@@ -21,20 +21,23 @@ public class TransmissaoTests
     };
 
     [Theory]
-    [InlineData(771001, "")]
-    [InlineData(771002, "sftp://")]
-    public void FetchesDeletesReadsAndUploadsTheReturn(long ediCod, string scheme)
+    [InlineData(771001, "", "EDI_FTP_PORT")]
+    [InlineData(771002, "sftp://", "EDI_SFTP_PORT")]
+    public void FetchesDeletesReadsAndUploadsTheReturn(long ediCod, string scheme, string porta)
     {
         string home = Conf["EDI_HOME"], prefixo = "PED" + ediCod + DateTime.Now.Ticks;
         var edi = new EDI
         {
             EDICod = ediCod, EDILayoutCod = 8, TipoTransmissao = 2,
-            CaminhoTransmissao = scheme + Conf["EDI_HOST"], PortaFTP = int.Parse(Conf["EDI_FTP_PORT"]),
+            CaminhoTransmissao = scheme + Conf["EDI_HOST"], PortaFTP = int.Parse(Conf[porta]),
             UsuarioFTP = Conf["EDI_USER"], SenhaFTP = Conf["EDI_PASSWORD"],
             PastaEnvioFTP = "envio", PastaRetornoFTP = "retorno", InicialArquivoPedido = prefixo,
         };
         var local = Path.Combine(Functions.pathFiles, ediCod.ToString());
         if (Directory.Exists(local)) Directory.Delete(local, true);
+        // A longer file of the same name left in the inbox is replaced whole by the download.
+        Directory.CreateDirectory(Path.Combine(local, "envio"));
+        File.WriteAllLines(Path.Combine(local, "envio", prefixo + ".txt"), Pedidos.Concat(new[] { Pedidos[2].Replace("7002", "7003") }));
         string pedido = Path.Combine(home, "envio", prefixo + ".txt"), outro = Path.Combine(home, "envio", "X" + prefixo + ".txt");
         File.WriteAllLines(pedido, Pedidos);
         File.WriteAllLines(outro, Pedidos);
@@ -55,6 +58,7 @@ public class TransmissaoTests
             arquivo.Pedidos[1].Itens[0].QuantidadeFaturada = 4;
             var retorno = EDICore.Retorno.Retorno.GeraRetorno(arquivo);
 
+            using (File.OpenWrite(retorno.CaminhoArquivo)) { } // the upload closed the local file
             var enviado = Path.Combine(home, "retorno", retorno.NomeArquivo);
             Assert.Equal(File.ReadAllText(retorno.CaminhoArquivo), File.ReadAllText(enviado));
             Assert.Equal(new[]

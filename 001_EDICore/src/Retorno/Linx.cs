@@ -19,12 +19,10 @@ namespace EDICore.Retorno
                 #region Detalhes
                 foreach (var pedido in ediarquivo.Pedidos)
                 {
-                    // The header writes CliCNPJ as it is stored, with no formatting removed,
-                    // unlike the other layouts.
                     line = "01";
 
                     //CNPJ DO CLIENTE
-                    line += Functions.PreencheCamposLayout(pedido.CliCNPJ, 14, '0', true);
+                    line += Functions.PreencheCamposLayout(Functions.RemoveFormatoCNPJ_CPF(pedido.CliCNPJ), 14, '0', true);
 
                     //COD. DO CLIENTE
                     line += Functions.PreencheCamposLayout(pedido.CliCodBI, 10, '0', true);

@@ -151,9 +151,8 @@ namespace EDICore.Retorno
                         }
                         else
                         {
-                            // The raw MNACod is written unchanged; DeParaMNACod in this class is
-                            // not applied here.
-                            ped_item.MNACodRet = ped_item.MNACod.ToString();
+                            // The internal code is written as the network's two-digit code.
+                            ped_item.MNACodRet = DeParaMNACod(ped_item.MNACod);
                         }
                         lineData += ped_item.MNACodRet + ";";
 
@@ -179,7 +178,7 @@ namespace EDICore.Retorno
                 // empty list.
                 if (ediarquivo.EDI.EDILayoutCod == (long)Layout.Eventos.Phoenix_v66 && ediarquivo.Pedidos.Count > 0)
                 {
-                    fileName = ediarquivo.Pedidos[0].CliCNPJ + "_" + CustCodEDI + ".txt";
+                    fileName = Functions.RemoveFormatoCNPJ_CPF(ediarquivo.Pedidos[0].CliCNPJ) + "_" + CustCodEDI + ".txt";
                 }
 
                 string filePath = System.IO.Path.Combine(folder, fileName);

@@ -112,9 +112,9 @@ namespace EDICore.Retorno
                     }
                 }
 
-                // The stamp repeats seconds ("ssss"), so two files created within the same second
-                // get the same name.
-                var fileName = "campanhas_" + DateTime.Now.ToString("yyyyMMddHHmmssss") + ".csv";
+                // The stamp ends in hundredths of a second, so two files created within the same
+                // second get different names.
+                var fileName = "campanhas_" + DateTime.Now.ToString("yyyyMMddHHmmssff") + ".csv";
                 var filePath = System.IO.Path.Combine(folder, fileName);
 
                 // Code page 1252 keeps accented header text like "Preço" readable; a null return
@@ -165,7 +165,7 @@ namespace EDICore.Retorno
                 line += "Preço Fábrica" + clean;
                 line += "Desconto" + clean;
                 line += "Preço Final" + clean;
-                line += "Valor Total" + clean;
+                line += "Valor Total";
                 lines.Add(line);
 
                 foreach (PedidoSellOut item in ediarquivo.Vendas)
@@ -192,7 +192,7 @@ namespace EDICore.Retorno
                     }
                 }
 
-                var fileName = "pedidos_" + DateTime.Now.ToString("yyyyMMddHHmmssss") + ".csv";
+                var fileName = "pedidos_" + DateTime.Now.ToString("yyyyMMddHHmmssff") + ".csv";
                 var filePath = System.IO.Path.Combine(folder, fileName);
 
                 if (Functions.GenerateFile(lines, filePath, ediarquivo.EDI.EDICod, Encoding.GetEncoding(1252)))
