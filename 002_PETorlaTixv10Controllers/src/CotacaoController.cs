@@ -50,7 +50,7 @@ namespace PE_TorlaTix_v10.Controllers
                 {
                     try
                     {
-                        frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnIniciaLoadingCotacao");
+                        frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnIniciaLoadingCotacao()");
                         frmPrincipalObj.Controls.Add(cotacaoBrowser);
                         cotacaoBrowser.Dock = DockStyle.None;
                         cotacaoBrowser.Location = new Point(0, 135);
@@ -76,7 +76,7 @@ namespace PE_TorlaTix_v10.Controllers
                 {
                     try
                     {
-                        frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnIniciaLoadingCotacao");
+                        frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnIniciaLoadingCotacao()");
                         cotacaoBrowser.GetMainFrame().LoadUrl(Functions.urlSistema + "/Cotacao/Redirect/?p=" + param);
                         cotacaoBrowser.Visible = false;
                         cotacaoBrowser.BringToFront();
@@ -113,7 +113,7 @@ namespace PE_TorlaTix_v10.Controllers
                 {
                     if (!cotacaoBrowser.Visible)
                     {
-                        frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnCloseSwal");
+                        frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnCloseSwal()");
                         cotacaoBrowser.Visible = true;
                         cotacaoBrowser.Focus();
                     }
@@ -250,30 +250,39 @@ namespace PE_TorlaTix_v10.Controllers
                                 Process.Start(saveFileDialog.FileName);
                             }
                         }
-                        catch (Exception) { }
+                        catch (Exception e)
+                        {
+                            CotacaoController.cotacaoBrowser.EvaluateScriptAsync("fnSwalMsgHtml", "Erro ao gerar arquivo para download.", "<i><b>Detalhes do Erro:</b> " + e.Message + "</i>", "error");
+                        }
                     }));
 
                     return true;
                 }
                 else
                 {
-                    if (formPopup != null)
+                    // The window is made on the main form's thread, which runs its messages.
+                    CotacaoController.frmPrincipalObj.Invoke(new MethodInvoker(() =>
                     {
-                        formPopup.Controls.Clear();
-                        formPopup.Close();
-                    }
+                        if (formPopup != null)
+                        {
+                            foreach (Control control in formPopup.Controls.Cast<Control>().ToList())
+                                control.Dispose();
+                            formPopup.Controls.Clear();
+                            formPopup.Close();
+                        }
 
-                    formPopup = new Form();
-                    formPopup.Size = new Size(Convert.ToInt32((float)CotacaoController.frmPrincipalObj.Width * 0.8), Convert.ToInt32((float)CotacaoController.frmPrincipalObj.Height * 0.8));
-                    formPopup.MinimumSize = new Size(980, 600);
-                    ChromiumWebBrowser popupBrowser = new ChromiumWebBrowser(targetUrl);
-                    popupBrowser.FrameLoadEnd += popupBrowser_FrameLoadEnd;
-                    popupBrowser.Dock = DockStyle.Fill;
-                    formPopup.Controls.Add(popupBrowser);
-                    formPopup.StartPosition = FormStartPosition.CenterScreen;
-                    formPopup.Text = CotacaoController.frmPrincipalObj.Text.Trim() + " (Cotação)";
-                    formPopup.Icon = CotacaoController.frmPrincipalObj.Icon;
-                    formPopup.Show();
+                        formPopup = new Form();
+                        formPopup.Size = new Size(Convert.ToInt32((float)CotacaoController.frmPrincipalObj.Width * 0.8), Convert.ToInt32((float)CotacaoController.frmPrincipalObj.Height * 0.8));
+                        formPopup.MinimumSize = new Size(980, 600);
+                        ChromiumWebBrowser popupBrowser = new ChromiumWebBrowser(targetUrl);
+                        popupBrowser.FrameLoadEnd += popupBrowser_FrameLoadEnd;
+                        popupBrowser.Dock = DockStyle.Fill;
+                        formPopup.Controls.Add(popupBrowser);
+                        formPopup.StartPosition = FormStartPosition.CenterScreen;
+                        formPopup.Text = CotacaoController.frmPrincipalObj.Text.Trim() + " (Cotação)";
+                        formPopup.Icon = CotacaoController.frmPrincipalObj.Icon;
+                        formPopup.Show();
+                    }));
 
                     return true;
                 }
@@ -289,7 +298,7 @@ namespace PE_TorlaTix_v10.Controllers
         {
             if (e.HttpStatusCode != 200 && e.HttpStatusCode != 0)
             {
-                formPopup.Close();
+                CotacaoController.frmPrincipalObj.Invoke(new MethodInvoker(formPopup.Close));
                 MessageBox.Show("Erro durante ação de consulta externa do módulo de cotação. Por favor, verifique sua conexão com a internet e/ou tente novamente mais tarde.", "Erro " + e.HttpStatusCode, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }

@@ -19,7 +19,7 @@ namespace PE_TorlaTix_v10.Controllers
             string context = "CarregaPagina";
             try
             {
-                frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnCustomPageConfig");
+                frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnCustomPageConfig()");
 
                 List<Cliente> clientes = PedidoNovoController.GetClientes();
 

@@ -225,11 +225,11 @@ namespace PE_TorlaTix_v10.Controllers
 
                     //Se o valor ST for maior que zero recalcula o percentual
                     //Isso vai ser feito quando o ST estiver embutido no preço, e então deve ser exibido
-                    if (kit_produto.ValorST > 0)
+                    if (kit_produto.ValorST > 0 && kit_produto.PrecoVendaFinal > 0)
                     {
                         // Percentage is worked out against the final price after rebate; for
                         // example, 7.92 of ST on 79.20 gives 10.0000. A value outside 0 to 100 is
-                        // reset to 0.
+                        // reset to 0; a zero final price keeps the stored percentage.
                         decimal percST = Math.Round((100 * kit_produto.ValorST) / kit_produto.PrecoVendaFinal, 4);
 
                         if (percST < 0 || percST > 100)

@@ -38,12 +38,13 @@ namespace PE_TorlaTix_v10.Controllers
                 long ntfCod = long.Parse(Functions.ReturnString("SELECT IFNULL((SELECT NTFCod FROM Notificacao ORDER BY NTFCod DESC LIMIT 1), 0) + 1", strArquivo, strMetodo));
 
                 command = command.Replace("@NTFCod", ntfCod.ToString());
-                command = command.Replace("@Descricao", notificacao.Descricao.Replace("'", ""));
-                command = command.Replace("@URL", notificacao.URL.Replace("'", ""));
+                command = command.Replace("@URL", (notificacao.URL ?? "").Replace("'", ""));
                 command = command.Replace("@Lida", notificacao.Lida ? "1" : "0");
                 command = command.Replace("@ClassName", notificacao.ClassName.Replace("'", ""));
                 command = command.Replace("@Icon", notificacao.Icon.Replace("'", ""));
                 command = command.Replace("@Popup", notificacao.Popup ? "1" : "0");
+                // The description goes in last, so no later placeholder is looked for in its text.
+                command = command.Replace("@Descricao", notificacao.Descricao.Replace("'", ""));
 
                 if (Functions.InsertCommand(command, strArquivo, strMetodo, 0))
                 {

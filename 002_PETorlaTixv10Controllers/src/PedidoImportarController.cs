@@ -793,7 +793,7 @@ namespace PE_TorlaTix_v10.Controllers
                                     pedidoEdi.Itens.Add(new EDICore.PedidoItem()
                                     {
                                         ProdCodBI = inconsistencia.TipoRetorno == 1 ? inconsistencia.ConteudoRetorno : String.Empty,
-                                        ProdEAN = inconsistencia.ConteudoRetorno,
+                                        ProdEAN = inconsistencia.TipoRetorno == 1 ? String.Empty : inconsistencia.ConteudoRetorno,
                                         Quantidade = (int)inconsistencia.Quantidade,
                                         NaoCadastrado = inconsistencia.TipoInconsistencia == 2,
                                         ForaTabelaPreco = inconsistencia.TipoInconsistencia == 3

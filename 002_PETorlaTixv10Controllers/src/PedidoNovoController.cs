@@ -1592,6 +1592,7 @@ namespace PE_TorlaTix_v10.Controllers
                 {
                     pedidoAuxiliar = new PedidoInteligente();
                     pedidoAuxiliar.CliCod = pedidoLista.CliCod;
+                    pedidoAuxiliar.UsuCod = pedidoLista.UsuCod;
                     pedidoAuxiliar.TPCod = item.TPCod;
                     pedidoAuxiliar.TPNome = Functions.ReturnString(@"SELECT Nome FROM TabelaPreco WHERE TPCod = " + item.TPCod.ToString(), strArquivo, strArquivoMetodo);
                     // These fixed codes only fill the required fields so that ValidaPedido's

@@ -2511,11 +2511,12 @@ namespace PE_TorlaTix_v10.Controllers
 
                 // The title is changed through BeginInvoke because this can run off the UI thread.
                 // It is skipped when no form is active, such as when the app is in the background.
-                if (!String.IsNullOrEmpty(nomeDist) && Form.ActiveForm != null)
+                Form formAtivo = Form.ActiveForm;
+                if (!String.IsNullOrEmpty(nomeDist) && formAtivo != null)
                 {
-                    Form.ActiveForm.BeginInvoke((MethodInvoker)delegate ()
+                    formAtivo.BeginInvoke((MethodInvoker)delegate ()
                     {
-                        Form.ActiveForm.Text = "Pedido Eletrônico " + nomeDist;
+                        formAtivo.Text = "Pedido Eletrônico " + nomeDist;
                     });
                 }
             }

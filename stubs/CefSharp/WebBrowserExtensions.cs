@@ -18,13 +18,21 @@ namespace CefSharp
         /// </summary>
         public static Task<JavascriptResponse> EvaluateScriptAsync(this IWebBrowser browser, string methodName, params object[] args)
         {
-            string line = FormatCall(methodName, args);
+            return EvaluateScriptAsync(browser, FormatCall(methodName, args), (TimeSpan?)null);
+        }
+
+        /// <summary>
+        /// Writes the script as it is, as the line a call would be: a bare function name, with no
+        /// parentheses, calls nothing.
+        /// </summary>
+        public static Task<JavascriptResponse> EvaluateScriptAsync(this IWebBrowser browser, string script, TimeSpan? timeout = null)
+        {
             lock (OutputLock)
             {
-                Console.Out.WriteLine(line);
+                Console.Out.WriteLine(script);
                 Console.Out.Flush();
             }
-            (browser as ChromiumWebBrowser)?.ShowLine(line);
+            (browser as ChromiumWebBrowser)?.ShowLine(script);
             return Task.FromResult(new JavascriptResponse { Success = true });
         }
 

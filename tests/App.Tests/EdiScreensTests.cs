@@ -141,9 +141,10 @@ public class EdiScreensTests : IClassFixture<SyncedApp>
 
         var nome = Path.GetFileName(Assert.Single(Directory.GetFiles(retorno, "OLRETPED*1212.txt")));
         var texto = File.ReadAllText(Path.Combine(retorno, nome)).Replace("\r", "");
-        // Line 03 reports the order as refused (3), as its status 2 in the app says; item 04 as not billed, reason 9.
+        // Line 03 reports the order as refused (3), as its status 2 in the app says; item 04 as not billed, reason 9
+        // as the network's code 03.
         Assert.Matches($@"(?m)^03;{C};1212;0;\d{{8}};\d{{6}};[\d.]+;3;;$", texto);
-        Assert.Matches($@"(?m)^04;{C};1212;1;{E};0;3;9;$", texto);
+        Assert.Matches($@"(?m)^04;{C};1212;1;{E};0;3;03;$", texto);
         Assert.Equal("2", app.Query("SELECT Status FROM EDIArquivo WHERE EDIArqCod = ?", arq)[0].ToString());
         Assert.Equal($"2|{nome}", Assert.Single(app.Query("SELECT TipoArqCod||'|'||NomeArquivoOriginal FROM EDIArquivo WHERE EDIArqCodOrigem = ?", arq)));
         Assert.Contains("Disponibilização do retorno.", app.Query("SELECT Evento FROM EDIArquivo_Eventos WHERE EDIArqCod = ?", arq));

@@ -85,6 +85,9 @@ public class OrderScreensTests : IClassFixture<SyncedApp>
         var tabela = Page(output, "fnCarregaTabelasPrecos")[0].Elements().Single();
         Assert.Equal(new[] { "10", "50.00" }, new[] { tabela.Element("TPCod").Value, tabela.Element("ValorMinimo").Value });
         Assert.Equal(new[] { "50000.00", "42000.00", "0", "0" }, Page(output, "fnCarregaLimiteCredito").Select(a => a.Value));
+        // A limit kept in the local form, with a thousands dot and a decimal comma.
+        app.Query("UPDATE Cliente SET LimiteCredito = ? WHERE CliCod = ?", "1.234,56", 3);
+        Assert.Equal("1234.56", Page(app.Call("alteraCabecalho", 3, 0), "fnCarregaLimiteCredito")[0].Value);
         // The table's distributors for client 3 (no distributor is limited to a state or table).
         Assert.Equal(2, output.Split('\n').Count(l => l.StartsWith("fnCarregaRepresentadas(\"[{\\\"RepEmpCod\\\":2,")));
     }
@@ -178,6 +181,17 @@ public class OrderScreensTests : IClassFixture<SyncedApp>
         Assert.Equal(new[] { "10", "Tabela Padrão", "", "724.75" }, new[] { "TPCod", "TPNome", "MsgErroPedido", "PedValorTotal" }.Select(f => pedido.Element(f).Value));
         Assert.Equal(new[] { 2L, 1 }, pedido.Element("OrdemReenvio").Elements().Select(o => long.Parse(o.Element("RepresentadaEmpresa").Element("RepEmpCod").Value)));
         Assert.Equal(new[] { "1:101:333", "2:101:166", "1:105:60", "2:105:30" }, returns[1].Elements().Select(e => e.Element("RepEmpCod").Value + ":" + e.Element("ProdCod").Value + ":" + e.Element("Estoque").Value));
+
+        // Once a seller is registered, each group keeps the order's seller.
+        app.Query("INSERT INTO Usuario_Cliente (UsuCod, CliCod, UsuNome) VALUES (?, ?, ?)", 7L, 1L, "Vendedor Demo");
+        try
+        {
+            Assert.Equal("", Returned(app.Call("separaPedidoInteligente", order.Replace("{\"CliCod\":1,", "{\"CliCod\":1,\"UsuCod\":7,"))).Elements().Single().Element("MsgErroPedido").Value);
+        }
+        finally
+        {
+            app.Query("DELETE FROM Usuario_Cliente");
+        }
     }
 
     [Fact]

@@ -54,11 +54,12 @@ public class OtherScreensTests : IClassFixture<SyncedApp>
     {
         var output = App.Call("salvaConfiguracao", Config("", "#VAZIO#"), "--then", "getNotificacoes", 10,
             "--then", "salvaConfiguracao", Config("maria", "#VAZIO#"), "--then", "salvaNotificacao", "{\"Descricao\":\"Pedido #5006 faturado\",\"URL\":\"pedido_consulta.html\"}",
-            "--then", "getNotificacoes", 10);
+            "--then", "getNotificacoes", 10, "--then", "salvaNotificacao", "{\"Descricao\":\"Sem link\"}");
 
         var results = Results(output);
         Assert.Equal("=> []", results[1]);
         Assert.Equal("=> true", results[3]);
+        Assert.Equal("=> true", results[5]);
         Assert.Contains("título vencido pendente", results[4]);
         Assert.Contains("documento vencido pendente", results[4]);
         Assert.Contains("\"Descricao\":\"Pedido #5006 faturado\",\"URL\":\"pedido_consulta.html\",\"ClassName\":\"info\",\"Icon\":\"fa fa-info\"", results[4]);

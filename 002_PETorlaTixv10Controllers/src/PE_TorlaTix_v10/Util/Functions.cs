@@ -492,18 +492,20 @@ namespace PE_TorlaTix_v10.Util
         public static bool InsertCommand(string sql, string arquivo, string metodo, int timeout = 0)
         {
             // Opens its own connection per statement, so a series of calls here is not atomic. The
-            // command object is not disposed; only the connection is closed in finally.
+            // command is disposed once it has run; the connection is closed in finally.
             SQLiteConnection sqlConn = new SQLiteConnection(strConn);
             try
             {
                 sqlConn.Open();
-                SQLiteCommand sqlCmd = new SQLiteCommand(sql.ToString(), sqlConn);
-                // A timeout of zero or less leaves the provider default in place.
-                if (timeout > 0)
+                using (SQLiteCommand sqlCmd = new SQLiteCommand(sql.ToString(), sqlConn))
                 {
-                    sqlCmd.CommandTimeout = timeout;
+                    // A timeout of zero or less leaves the provider default in place.
+                    if (timeout > 0)
+                    {
+                        sqlCmd.CommandTimeout = timeout;
+                    }
+                    sqlCmd.ExecuteNonQuery();
                 }
-                sqlCmd.ExecuteNonQuery();
                 // Returns false instead of throwing on any failure, after the failure has been
                 // logged and possibly shown.
                 return true;
@@ -536,12 +538,14 @@ namespace PE_TorlaTix_v10.Util
             // rolling back is up to the caller.
             try
             {
-                SQLiteCommand sqlCmd = new SQLiteCommand(sql.ToString(), sqlConn, transaction);
-                if (timeout > 0)
+                using (SQLiteCommand sqlCmd = new SQLiteCommand(sql.ToString(), sqlConn, transaction))
                 {
-                    sqlCmd.CommandTimeout = timeout;
+                    if (timeout > 0)
+                    {
+                        sqlCmd.CommandTimeout = timeout;
+                    }
+                    sqlCmd.ExecuteNonQuery();
                 }
-                sqlCmd.ExecuteNonQuery();
                 return true;
             }
             catch (Exception ex)
@@ -693,12 +697,14 @@ namespace PE_TorlaTix_v10.Util
         {
             try
             {
-                // Picks the smaller of two readings: with pt-BR rules, "1.5" parsed as-is reads
+                // A value with a decimal comma, such as "1.234,56", is read as it is. Otherwise
+                // picks the smaller of two readings: with pt-BR rules, "1.5" parsed as-is reads
                 // the dot as a thousands separator (15), while after Replace it reads as a decimal
                 // comma (1,5 = 1.5). For a non-negative input the smaller value wins, so "1.5"
-                // gives 1.5 and "1,5" gives 1.5 either way. A value containing "-" always takes
-                // the replaced form. Any parse failure, including null input, falls to the catch
-                // and returns 0.
+                // gives 1.5. A value containing "-" always takes the replaced form. Any parse
+                // failure, including null input, falls to the catch and returns 0.
+                if (strRet.Contains(","))
+                    return decimal.Parse(strRet, cultureInfoPtBr);
                 return decimal.Parse(strRet, cultureInfoPtBr) < decimal.Parse(strRet.Replace(".", ","), cultureInfoPtBr) && !strRet.Contains("-") ? decimal.Parse(strRet, cultureInfoPtBr) : decimal.Parse(strRet.Replace(".", ","), cultureInfoPtBr);
             }
             catch (Exception)
