@@ -250,10 +250,7 @@ namespace PE_TorlaTix_v10.Controllers
                                 Process.Start(saveFileDialog.FileName);
                             }
                         }
-                        catch (Exception e)
-                        {
-                            CotacaoController.cotacaoBrowser.EvaluateScriptAsync("fnSwalMsgHtml", "Erro ao gerar arquivo para download.", "<i><b>Detalhes do Erro:</b> " + e.Message + "</i>", "error");
-                        }
+                        catch (Exception) { }
                     }));
 
                     return true;
