@@ -1,5 +1,5 @@
 // REPLACEMENT SERVER, for tests on this machine only. It stands in for two outside services that the
-// EDI library (001_EDICore) calls:
+// EDI library (EDICore) calls:
 //  - the Nortadex SOAP 1.1 services: WSDistribuidorPedido (ListarPedidoProvedorLista,
 //    ListarPedidoDistribuidorLista) and WSDistribuidorAtualizacao (AtualizarPedidoPeloProvedor,
 //    AtualizarPedidoPeloDistribuidor); any path other than /fidelize;
