@@ -1935,15 +1935,15 @@ namespace EDICore
 
                                                     if (codBTS > 0)
                                                     {
-                                                        Pedido objPedidoX = pedidos[pedidos.Count - 1];
-                                                        if (objPedidoX.Itens == null)
-                                                            objPedidoX.Itens = new List<PedidoItem>();
+                                                        Pedido objPedido = pedidos[pedidos.Count - 1];
+                                                        if (objPedido.Itens == null)
+                                                            objPedido.Itens = new List<PedidoItem>();
                                                         PedidoItem objPedidoItem = new PedidoItem();
                                                         objPedidoItem.ProdEAN = line_.Substring(20, 13);
                                                         int qtd = 0;
                                                         int.TryParse(line_.Substring(33, 5), out qtd);
                                                         objPedidoItem.Quantidade = qtd;
-                                                        objPedidoX.Itens.Add(objPedidoItem);
+                                                        objPedido.Itens.Add(objPedidoItem);
                                                     }
 
 
@@ -2475,9 +2475,9 @@ namespace EDICore
                                                     }
                                                     else if (tipo == 2 && pedidos.Count > 0)
                                                     {
-                                                        Pedido PedidoX = pedidos[pedidos.Count - 1];
-                                                        if (PedidoX.Itens == null)
-                                                            PedidoX.Itens = new List<PedidoItem>();
+                                                        Pedido objPedido = pedidos[pedidos.Count - 1];
+                                                        if (objPedido.Itens == null)
+                                                            objPedido.Itens = new List<PedidoItem>();
                                                         PedidoItem objPedidoItem = new PedidoItem();
                                                         objPedidoItem.ProdEAN = colunas[1];
                                                         int qtd = 0;
@@ -2486,7 +2486,7 @@ namespace EDICore
                                                         // Column 4 is kept for the return file. The quantity
                                                         // comes from column 3, and column 2 is not read.
                                                         objPedidoItem.ProdCodBI_Retorno = colunas[4];
-                                                        PedidoX.Itens.Add(objPedidoItem);
+                                                        objPedido.Itens.Add(objPedidoItem);
                                                     }
                                                     break;
                                                 }

@@ -23,21 +23,21 @@ namespace EDICore.Retorno
                 List<string> lines = new List<string>();
 
                 string line = string.Empty;
-                string clean = ",";
+                string separador = ",";
 
-                line = "Ean" + clean;
-                line += "Campanha" + clean;
-                line += "UF" + clean;
-                line += "Data Inicial" + clean;
+                line = "Ean" + separador;
+                line += "Campanha" + separador;
+                line += "UF" + separador;
+                line += "Data Inicial" + separador;
                 // Deleting the trailing comma or reordering the header columns misaligns every
                 // data row, which append values in the same order.
-                line += "Data Final" + clean;
-                line += "Preço" + clean;
-                line += "OL" + clean;
-                line += "Qtd Mínima" + clean;
-                line += "Qtd Máxima" + clean;
-                line += "Preço Fábrica" + clean;
-                line += "% Desconto" + clean;
+                line += "Data Final" + separador;
+                line += "Preço" + separador;
+                line += "OL" + separador;
+                line += "Qtd Mínima" + separador;
+                line += "Qtd Máxima" + separador;
+                line += "Preço Fábrica" + separador;
+                line += "% Desconto" + separador;
                 line += "Preço Final";
                 lines.Add(line);
 
@@ -54,19 +54,19 @@ namespace EDICore.Retorno
                         {
                             // Commas are stripped from text fields so that no value splits into an
                             // extra CSV column.
-                            line = item.Produto.EAN.Replace(clean, "") + clean;
-                            line += tabela.Nome.Replace(clean, "") + clean;
-                            line += produto_estado.EstNome.Replace(clean, "") + clean;
-                            line += tabela.DataInicial.ToString("dd/MM/yyyy HH:mm") + clean;
-                            line += tabela.DataFinal.ToString("dd/MM/yyyy HH:mm") + clean;
+                            line = item.Produto.EAN.Replace(separador, "") + separador;
+                            line += tabela.Nome.Replace(separador, "") + separador;
+                            line += produto_estado.EstNome.Replace(separador, "") + separador;
+                            line += tabela.DataInicial.ToString("dd/MM/yyyy HH:mm") + separador;
+                            line += tabela.DataFinal.ToString("dd/MM/yyyy HH:mm") + separador;
                             // The "0.00" format follows the current culture, so a comma decimal
                             // separator is replaced by a point for the file.
-                            line += item.PrecoVenda.ToString("0.00").Replace(",", ".") + clean;
-                            line += ((tabela.EDIEnvCod > 0) ? "S" : "N") + clean;
-                            line += item.QtdMinimaObrigatoria.ToString() + clean;
-                            line += item.QtdMaxima.ToString() + clean;
-                            line += produto_estado.Preco.ToString("0.00").Replace(",", ".") + clean;
-                            line += item.PercentualDesconto.ToString("0.00").Replace(",", ".") + clean;
+                            line += item.PrecoVenda.ToString("0.00").Replace(",", ".") + separador;
+                            line += ((tabela.EDIEnvCod > 0) ? "S" : "N") + separador;
+                            line += item.QtdMinimaObrigatoria.ToString() + separador;
+                            line += item.QtdMaxima.ToString() + separador;
+                            line += produto_estado.Preco.ToString("0.00").Replace(",", ".") + separador;
+                            line += item.PercentualDesconto.ToString("0.00").Replace(",", ".") + separador;
 
                             // A zero sale price falls back to the state factory price before the
                             // discount is applied.
@@ -86,17 +86,17 @@ namespace EDICore.Retorno
                         // item, using the item's own state name and a factory price of 0.00.
                         if (estados.Count() == 0)
                         {
-                            line = item.Produto.EAN.Replace(clean, "") + clean;
-                            line += tabela.Nome.Replace(clean, "") + clean;
-                            line += item.Estado.Nome.Replace(clean, "") + clean;
-                            line += tabela.DataInicial.ToString("dd/MM/yyyy HH:mm") + clean;
-                            line += tabela.DataFinal.ToString("dd/MM/yyyy HH:mm") + clean;
-                            line += item.PrecoVenda.ToString("0.00").Replace(",", ".") + clean;
-                            line += ((tabela.EDIEnvCod > 0) ? "S" : "N") + clean;
-                            line += item.QtdMinimaObrigatoria.ToString() + clean;
-                            line += item.QtdMaxima.ToString() + clean;
-                            line += "0.00" + clean;
-                            line += item.PercentualDesconto.ToString("0.00").Replace(",", ".") + clean;
+                            line = item.Produto.EAN.Replace(separador, "") + separador;
+                            line += tabela.Nome.Replace(separador, "") + separador;
+                            line += item.Estado.Nome.Replace(separador, "") + separador;
+                            line += tabela.DataInicial.ToString("dd/MM/yyyy HH:mm") + separador;
+                            line += tabela.DataFinal.ToString("dd/MM/yyyy HH:mm") + separador;
+                            line += item.PrecoVenda.ToString("0.00").Replace(",", ".") + separador;
+                            line += ((tabela.EDIEnvCod > 0) ? "S" : "N") + separador;
+                            line += item.QtdMinimaObrigatoria.ToString() + separador;
+                            line += item.QtdMaxima.ToString() + separador;
+                            line += "0.00" + separador;
+                            line += item.PercentualDesconto.ToString("0.00").Replace(",", ".") + separador;
 
                             decimal preco = item.PrecoVenda;
 
@@ -151,20 +151,20 @@ namespace EDICore.Retorno
                 List<string> lines = new List<string>();
 
                 string line = string.Empty;
-                string clean = ",";
+                string separador = ",";
 
-                line = "Cód. Pedido" + clean;
-                line += "Status" + clean;
-                line += "Ean" + clean;
-                line += "Campanha" + clean;
-                line += "Quantidade" + clean;
-                line += "UF" + clean;
-                line += "CNPJ" + clean;
-                line += "Data Pedido" + clean;
-                line += "OL" + clean;
-                line += "Preço Fábrica" + clean;
-                line += "Desconto" + clean;
-                line += "Preço Final" + clean;
+                line = "Cód. Pedido" + separador;
+                line += "Status" + separador;
+                line += "Ean" + separador;
+                line += "Campanha" + separador;
+                line += "Quantidade" + separador;
+                line += "UF" + separador;
+                line += "CNPJ" + separador;
+                line += "Data Pedido" + separador;
+                line += "OL" + separador;
+                line += "Preço Fábrica" + separador;
+                line += "Desconto" + separador;
+                line += "Preço Final" + separador;
                 line += "Valor Total";
                 lines.Add(line);
 
@@ -172,21 +172,21 @@ namespace EDICore.Retorno
                 {
                     foreach (var produto in item.Itens)
                     {
-                        line = item.PedCod.ToString() + clean;
-                        line += item.PedStatusNome + clean;
-                        line += produto.ProdEAN.Replace(clean, "") + clean;
-                        line += item.TPNome.Replace(clean, "") + clean;
-                        line += produto.Quantidade.ToString() + clean;
-                        line += item.CliUF.Replace(clean, "") + clean;
-                        line += item.CliCNPJ.Replace(clean, "") + clean;
-                        line += item.Data.ToString("dd/MM/yyyy HH:mm") + clean;
-                        line += ((item.EDIEnvCod > 0) ? "S" : "N") + clean;
-                        line += produto.PrecoFabrica.ToString("0.00").Replace(",", ".") + clean;
-                        line += produto.Desconto.ToString("0.00").Replace(",", ".") + clean;
-                        line += produto.PrecoLiquido.ToString("0.00").Replace(",", ".") + clean;
+                        line = item.PedCod.ToString() + separador;
+                        line += item.PedStatusNome + separador;
+                        line += produto.ProdEAN.Replace(separador, "") + separador;
+                        line += item.TPNome.Replace(separador, "") + separador;
+                        line += produto.Quantidade.ToString() + separador;
+                        line += item.CliUF.Replace(separador, "") + separador;
+                        line += item.CliCNPJ.Replace(separador, "") + separador;
+                        line += item.Data.ToString("dd/MM/yyyy HH:mm") + separador;
+                        line += ((item.EDIEnvCod > 0) ? "S" : "N") + separador;
+                        line += produto.PrecoFabrica.ToString("0.00").Replace(",", ".") + separador;
+                        line += produto.Desconto.ToString("0.00").Replace(",", ".") + separador;
+                        line += produto.PrecoLiquido.ToString("0.00").Replace(",", ".") + separador;
                         // Line total is the quantity times the net unit price, e.g. 3 x 12.50 =
                         // 37.50.
-                        line += ((decimal)produto.Quantidade * produto.PrecoLiquido).ToString("0.00").Replace(",", ".");
+                        line += (produto.Quantidade * produto.PrecoLiquido).ToString("0.00").Replace(",", ".");
 
                         lines.Add(line);
                     }
