@@ -228,9 +228,9 @@ namespace EDICore
                         httpBinding.Security.Mode = BasicHttpSecurityMode.Transport;
 
                     client.InnerChannel.OperationTimeout = new TimeSpan(0, 2, 0);
-                    // Int32.MaxValue, so large order lists are not rejected by the default message
-                    // size limit.
-                    httpBinding.MaxReceivedMessageSize = 2147483647;
+                    // The largest size, so large order lists are not rejected by the default
+                    // message size limit.
+                    httpBinding.MaxReceivedMessageSize = int.MaxValue;
 
                     object[] arrItens;
                     // The endpoint and row type depend on whether this setup acts as the industry
@@ -334,11 +334,10 @@ namespace EDICore
                     if (edi.CaminhoTransmissaoRetorno.ToUpper().Contains("HTTPS"))
                         httpBinding.Security.Mode = BasicHttpSecurityMode.Transport;
 
-                    httpBinding.MaxReceivedMessageSize = 2147483647;
+                    httpBinding.MaxReceivedMessageSize = int.MaxValue;
 
                     FileInfo fileInfo = new FileInfo(filePath);
-                    StreamReader reader = null;
-                    using (reader = fileInfo.OpenText())
+                    using (StreamReader reader = fileInfo.OpenText())
                     {
                         string linha = reader.ReadLine();
                         while (linha != null)

@@ -6,9 +6,8 @@ public static class SystemExtension
     /// </summary>
     public static T Clone<T>(this T source)
     {
-        var x = Newtonsoft.Json.JsonConvert.SerializeObject(source);
-        var retorno = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(x);
+        var json = Newtonsoft.Json.JsonConvert.SerializeObject(source);
 
-        return retorno;
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
     }
 }

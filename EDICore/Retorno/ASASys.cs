@@ -21,7 +21,7 @@ namespace EDICore.Retorno
                 #region Detalhes
                 foreach (var pedido in ediarquivo.Pedidos)
                 {
-                    if (pedido.PedStatusCod != 5 && pedido.PedStatusCod != 6)
+                    if (pedido.PedStatusCod != (long)Status.Eventos.PedidoDivergente && pedido.PedStatusCod != (long)Status.Eventos.PedidoOK)
                         continue;
 
                     //----ESPECIFICAÇÃO PEDIDO

@@ -158,7 +158,7 @@ namespace EDICore.Retorno
 
                         // The two extra columns appear only for layout 66, so line width differs
                         // between layouts.
-                        if (ediarquivo.EDI.EDILayoutCod == 66)
+                        if (ediarquivo.EDI.EDILayoutCod == (long)Layout.Eventos.Phoenix_v66)
                         {
                             //VLUNIREG
                             lineData += ped_item.PrecoLiquido.ToString("0.00").Replace(",",".") + ";";
