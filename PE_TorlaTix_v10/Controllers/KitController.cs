@@ -81,13 +81,13 @@ namespace PE_TorlaTix_v10.Controllers
                 // Columns follow the SELECT order: code, name, type.
                 foreach (List<Object> objeto in retorno)
                 {
-                    Kit pro = new Kit()
+                    Kit kit = new Kit()
                     {
                         KitCod = (long)objeto[0],
                         Nome = (string)objeto[1],
                         Tipo = (long)objeto[2]
                     };
-                    list.Add(pro);
+                    list.Add(kit);
                 }
             }
             catch (Exception e)

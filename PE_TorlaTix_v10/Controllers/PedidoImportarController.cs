@@ -197,7 +197,7 @@ namespace PE_TorlaTix_v10.Controllers
                         // Progress is reported as (current file, total files), for example 2 of 5.
                         frmPrincipal.chromeBrowser.EvaluateScriptAsync("fnAtualizaSwalImportacao", cont, ediArquivos.Count);
 
-                        int errosInerno = 0;
+                        int errosInterno = 0;
                         int pedidosImportados = 0;
 
                         EDIArquivo ediArquivoCorrente = new EDIArquivo()
@@ -648,7 +648,7 @@ namespace PE_TorlaTix_v10.Controllers
                             }
                             else
                             {
-                                errosInerno++;
+                                errosInterno++;
                             }
                         }
 
@@ -663,11 +663,11 @@ namespace PE_TorlaTix_v10.Controllers
                         if (SalvaEDIArquivo(ediArquivoCorrente))
                         {
                             sucesso += pedidosImportados;
-                            erro += errosInerno;
+                            erro += errosInterno;
                         }
                         else
                         {
-                            erro += errosInerno + pedidosImportados;
+                            erro += errosInterno + pedidosImportados;
                         }
 
                         ediArquivosRecebidos.Add(ediArquivoCorrente);

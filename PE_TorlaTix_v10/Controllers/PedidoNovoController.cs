@@ -392,17 +392,17 @@ namespace PE_TorlaTix_v10.Controllers
                 {
                     int ordem = 1;
                     // Não salva o passo do principal para primeiro reenvio
-                    foreach (OrdemReenvio ordemReenvido in pedido.OrdemReenvio.Where(x => x.RepresentadaEmpresa.RepEmpCod != pedido.RepEmpCod).OrderBy(y => y.Ordem))
+                    foreach (OrdemReenvio ordemReenvio in pedido.OrdemReenvio.Where(x => x.RepresentadaEmpresa.RepEmpCod != pedido.RepEmpCod).OrderBy(y => y.Ordem))
                     {
                         strNomeArquivo = @"INSERT INTO Pedido_RepresentadaEmpresa (PedCod, RepEmpCod, Ordem, CodigoApontador, DescontoAdicional, TipoDesconto, CPCod)
                         VALUES (@PedCod, @RepEmpCod, @Ordem, '@CodigoApontador', @DescontoAdicional, @TipoDesconto, @CPCod)";
                         strNomeArquivo = strNomeArquivo.Replace("@PedCod", pedido.PedCod.ToString());
-                        strNomeArquivo = strNomeArquivo.Replace("@RepEmpCod", ordemReenvido.RepresentadaEmpresa.RepEmpCod.ToString());
+                        strNomeArquivo = strNomeArquivo.Replace("@RepEmpCod", ordemReenvio.RepresentadaEmpresa.RepEmpCod.ToString());
                         strNomeArquivo = strNomeArquivo.Replace("@Ordem", ordem.ToString());
-                        strNomeArquivo = strNomeArquivo.Replace("@CodigoApontador", ordemReenvido.CodigoApontador?.Replace("'", "''"));
-                        strNomeArquivo = strNomeArquivo.Replace("@DescontoAdicional", ordemReenvido.DescontoAdicional.ToString().Replace(",", "."));
-                        strNomeArquivo = strNomeArquivo.Replace("@TipoDesconto", ordemReenvido.TipoDesconto.ToString());
-                        strNomeArquivo = strNomeArquivo.Replace("@CPCod", ordemReenvido.CPCod.ToString());
+                        strNomeArquivo = strNomeArquivo.Replace("@CodigoApontador", ordemReenvio.CodigoApontador?.Replace("'", "''"));
+                        strNomeArquivo = strNomeArquivo.Replace("@DescontoAdicional", ordemReenvio.DescontoAdicional.ToString().Replace(",", "."));
+                        strNomeArquivo = strNomeArquivo.Replace("@TipoDesconto", ordemReenvio.TipoDesconto.ToString());
+                        strNomeArquivo = strNomeArquivo.Replace("@CPCod", ordemReenvio.CPCod.ToString());
 
                         if (!Functions.InsertCommand(strNomeArquivo, strArquivo, strNomeMetodo, 0, conn, transaction))
                             throw new Exception("Erro ao inserir ordem de reenvio de pedido na base de dados.");
@@ -526,15 +526,15 @@ namespace PE_TorlaTix_v10.Controllers
                 {
                     // This uses the same filter and ordering as SalvaPedido, so the positions sent
                     // match the Ordem values stored locally.
-                    foreach (OrdemReenvio ordemReenvidoReenvio in pedido.OrdemReenvio.Where(x => x.RepresentadaEmpresa.RepEmpCod != pedido.RepEmpCod).OrderBy(y => y.Ordem))
+                    foreach (OrdemReenvio ordemReenvio in pedido.OrdemReenvio.Where(x => x.RepresentadaEmpresa.RepEmpCod != pedido.RepEmpCod).OrderBy(y => y.Ordem))
                     {
                         strDados += @"2;s;;";
-                        strDados += ordemReenvidoReenvio.RepresentadaEmpresa.RepEmpCod.ToString() + @";s;;";
+                        strDados += ordemReenvio.RepresentadaEmpresa.RepEmpCod.ToString() + @";s;;";
                         strDados += reenvioRelacionamentoCaminho.ToString() + @";s;;";
-                        strDados += ordemReenvidoReenvio.CodigoApontador + @";s;;";
-                        strDados += ordemReenvidoReenvio.DescontoAdicional.ToString("0.00", Functions.cultureInfoPtBr).Replace(",", ".") + @";s;;";
-                        strDados += ordemReenvidoReenvio.CPCod.ToString() + @";s;;";
-                        strDados += ordemReenvidoReenvio.TipoDesconto.ToString();
+                        strDados += ordemReenvio.CodigoApontador + @";s;;";
+                        strDados += ordemReenvio.DescontoAdicional.ToString("0.00", Functions.cultureInfoPtBr).Replace(",", ".") + @";s;;";
+                        strDados += ordemReenvio.CPCod.ToString() + @";s;;";
+                        strDados += ordemReenvio.TipoDesconto.ToString();
                         strDados += @";p;;";
                         reenvioRelacionamentoCaminho++;
                     }
@@ -1510,13 +1510,13 @@ namespace PE_TorlaTix_v10.Controllers
                 INNER JOIN RepresentadaEmpresa_Estoque RE_E ON RE_E.RepEmpCod = " + repEmpCod.ToString() + @" AND RE_E.ProdCod = TP_P.ProdCod
                 WHERE Estoque > 0 AND TPCod = " + tpCod.ToString()))
                 {
-                    RepresentadaEmpresa_Estoque repEstqoue = new RepresentadaEmpresa_Estoque
+                    RepresentadaEmpresa_Estoque repEstoque = new RepresentadaEmpresa_Estoque
                     {
                         RepEmpCod = repEmpCod,
                         ProdCod = (long)arrProduto[0],
                         Estoque = (long)arrProduto[1]
                     };
-                    Produtos_Estoque.Add(repEstqoue);
+                    Produtos_Estoque.Add(repEstoque);
                 }
 
                 return Produtos_Estoque;

@@ -429,7 +429,7 @@ namespace PE_TorlaTix_v10.Util
                 // The rule rows are filtered by two restriction pairs, and the lowest Prioridade
                 // wins. Types T, O, C, D, J and R match only when their code is 0. S matches
                 // anything.
-                List<object> lstStuff = Functions.GetArrObject(@"SELECT 
+                List<object> arrRegra = Functions.GetArrObject(@"SELECT 
                     P_AL.AliquotaInterna, 
                     P_AL.RedST, 
                     P_AL.IVA, 
@@ -475,20 +475,20 @@ namespace PE_TorlaTix_v10.Util
                 LIMIT 1");
 
                 // No matching rule means no ST.
-                if (lstStuff.Count == 0)
+                if (arrRegra.Count == 0)
                     return 0;
 
-                decimal aliquotaInterna = Functions.DecimalTryParse(lstStuff[0].ToString());
-                decimal reducaoST = Functions.DecimalTryParse(lstStuff[1].ToString());
-                decimal iva = Functions.DecimalTryParse(lstStuff[2].ToString());
-                decimal aliquotaSubstituicao = Functions.DecimalTryParse(lstStuff[3].ToString());
+                decimal aliquotaInterna = Functions.DecimalTryParse(arrRegra[0].ToString());
+                decimal reducaoST = Functions.DecimalTryParse(arrRegra[1].ToString());
+                decimal iva = Functions.DecimalTryParse(arrRegra[2].ToString());
+                decimal aliquotaSubstituicao = Functions.DecimalTryParse(arrRegra[3].ToString());
                 // This cast needs Tipo to come back as an integer. Any other type throws, and the
                 // method returns 0.
-                long Tipo = (long)lstStuff[4];
-                decimal PMPF = Functions.DecimalTryParse(lstStuff[5].ToString());
-                decimal PMCFarmaciaPopular = Functions.DecimalTryParse(lstStuff[6].ToString());
-                decimal TravaPMPF = Functions.DecimalTryParse(lstStuff[7].ToString());
-                decimal RedICMS = Functions.DecimalTryParse(lstStuff[8].ToString());
+                long Tipo = (long)arrRegra[4];
+                decimal PMPF = Functions.DecimalTryParse(arrRegra[5].ToString());
+                decimal PMCFarmaciaPopular = Functions.DecimalTryParse(arrRegra[6].ToString());
+                decimal TravaPMPF = Functions.DecimalTryParse(arrRegra[7].ToString());
+                decimal RedICMS = Functions.DecimalTryParse(arrRegra[8].ToString());
 
                 decimal valorFinalComDesconto = valor;
 
